@@ -1,0 +1,203 @@
+using System;
+
+namespace LorsaTix.Filter
+{
+    public class ShopReturnNoticeFilter
+    {
+        /// <summary>
+        /// Exact matching by default for every text criterion in the return-notice filter.
+        /// </summary>
+        private FilterType.CompareType compareType = FilterType.CompareType.Equels;
+        private string noticeId;
+        private string manualId;
+        private string shop;
+        private string shopAbbrev;
+        private string warehouseId;
+        private string warehouseName;
+        /// <summary>
+        /// Unset dates stay at DateTime.MinValue.
+        /// </summary>
+        private DateTime beginDate;
+        private DateTime beginInputDate;
+        private DateTime beginPostedDate;
+        private DateTime endDate;
+        private DateTime endInputDate;
+        private DateTime endPostedDate;
+        private string makerId;
+        private string makerName;
+        private string postedUser;
+        private string postedUserName;
+        /// <summary>
+        /// Starts at the default PostState value, not PostState.All.
+        /// </summary>
+        private PostState postedState;
+        private string remark;
+        private string userNo;
+        private string _GoodsNo;
+        /// <summary>
+        /// This flag and the two below have no initialiser, so they start false through the field
+        /// default rather than an explicit assignment.
+        /// </summary>
+        private bool isEditRight;
+        /// <summary>
+        /// Both DownLine flags start false, so offline shops and warehouses are included only when
+        /// a caller sets them to true.
+        /// </summary>
+        private bool isContainsDownLineCust;
+        private bool isContainsDownLineWare;
+        /// <summary>
+        /// 精确查询标记
+        /// </summary>
+        public FilterType.CompareType CompareType
+        {
+            get { return this.compareType; }
+            set { this.compareType = value; }
+        }
+        /// <summary> 单据号。</summary>
+        public string NoticeId
+        {
+            get { return this.noticeId; }
+            set { this.noticeId = value; }
+        }
+        /// <summary> 手工单号。</summary>
+        public string ManualId
+        {
+            get { return this.manualId; }
+            set { this.manualId = value; }
+        }
+        /// <summary> 客户编码。</summary>
+        public string Shop
+        {
+            get { return this.shop; }
+            set { this.shop = value; }
+        }
+        /// <summary> 客户简称。</summary>
+        public string ShopAbbrev
+        {
+            get { return this.shopAbbrev; }
+            set { this.shopAbbrev = value; }
+        }
+        /// <summary>仓库Id。</summary>
+        public string WarehouseId
+        {
+            get { return this.warehouseId; }
+            set { this.warehouseId = value; }
+        }
+        /// <summary>仓库名。</summary>
+        public string WarehouseName
+        {
+            get { return this.warehouseName; }
+            set { this.warehouseName = value; }
+        }
+        /// <summary> 起始出货日期。</summary>
+        public DateTime BeginDate
+        {
+            get { return this.beginDate; }
+            set { this.beginDate = value; }
+        }
+        /// <summary> 起始制单日期。</summary>
+        public DateTime BeginInputDate
+        {
+            get { return this.beginInputDate; }
+            set { this.beginInputDate = value; }
+        }
+        /// <summary> 起始审核日期。</summary>
+        public DateTime BeginPostedDate
+        {
+            get { return this.beginPostedDate; }
+            set { this.beginPostedDate = value; }
+        }
+        /// <summary> 截至出货日期。</summary>
+        public DateTime EndDate
+        {
+            get { return this.endDate; }
+            set { this.endDate = value; }
+        }
+        /// <summary> 截至制单日期。</summary>
+        public DateTime EndInputDate
+        {
+            get { return this.endInputDate; }
+            set { this.endInputDate = value; }
+        }
+        /// <summary> 截至审核日期。</summary>
+        public DateTime EndPostedDate
+        {
+            get { return this.endPostedDate; }
+            set { this.endPostedDate = value; }
+        }
+
+        /// <summary> 制单人工号。</summary>
+        public string MakerId
+        {
+            get { return this.makerId; }
+            set { this.makerId = value; }
+        }
+        /// <summary> 制单人。</summary>
+        public string MakerName
+        {
+            get { return this.makerName; }
+            set { this.makerName = value; }
+        }
+        /// <summary> 审核人工号。</summary>
+        public string PostedUser
+        {
+            get { return this.postedUser; }
+            set { this.postedUser = value; }
+        }
+        /// <summary> 审核人。</summary>
+        public string PostedUserName
+        {
+            get { return this.postedUserName; }
+            set { this.postedUserName = value; }
+        }
+        /// <summary> 审核状态。</summary>
+        public PostState PostedState
+        {
+            get { return this.postedState; }
+            set { this.postedState = value; }
+        }
+        /// <summary> 备注。</summary>
+        public string Remark
+        {
+            get { return this.remark; }
+            set { this.remark = value; }
+        }
+        /// <summary> 经办人。</summary>
+        public string UserNo
+        {
+            get { return this.userNo; }
+            set { this.userNo = value; }
+        }
+       /// <summary>商品编号。</summary>
+        public string GoodsNo
+        {
+            get { return this._GoodsNo; }
+            set { this._GoodsNo = value; }
+        }
+        public bool IsEditRight
+        {
+            get { return this.isEditRight; }
+            set { this.isEditRight = value; }
+        }
+
+        /// <summary>
+        /// 查询下线店铺
+        /// </summary>
+        public bool IsContainsDownLineCust
+        {
+            get { return this.isContainsDownLineCust; }
+            set { this.isContainsDownLineCust = value; }
+        }
+
+        /// <summary>
+        /// 查询下线仓库
+        /// </summary>
+        public bool IsContainsDownLineWare
+        {
+            get { return this.isContainsDownLineWare; }
+            set { this.isContainsDownLineWare = value; }
+        }
+
+    }
+
+}
