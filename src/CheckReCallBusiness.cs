@@ -5,7 +5,6 @@ using System.Configuration;
 using Dorvitec;
 using Dorvitec.DB;
 using Torvoza.Core;
-using Dorvitec.Model;
 using System.Text;
 
 namespace LorsaTix

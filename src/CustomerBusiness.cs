@@ -7,13 +7,10 @@ using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.SqlClient;
 using Dorvitec.DB;
-using Dorvitec.Report;
-using Dorvitec.Verificator;
 using Dorvitec.Io;
 using LorsaTix.Base;
 using LorsaTix.Filter;
 using Torvoza.Core;
-using Torvoza.Fgs.DAL.Common;
 namespace LorsaTix
 {
     public class CustomerBusiness
@@ -1661,7 +1658,7 @@ namespace LorsaTix
             {
                 if (!filter.Mathod.Equals("")) sWhere += " AND Mathod" + s + filter.Mathod.Replace("'", "''") + e;
             }
-            if (filter.Flag != BoolState.AllValue)
+            if (filter.Flag != BoolState.All)
             {
                 sWhere += " AND IsNull(Flag,0)= " + (filter.Flag == BoolState.TrueValue ? "1" : "0");
             }
@@ -1689,7 +1686,7 @@ namespace LorsaTix
             {
                 if (!filter.FormulaId.Equals("")) sWhere += " AND FormulaId" + s + filter.FormulaId.Replace("'", "''") + e;
             }
-            if (filter.OverCrdt != BoolState.AllValue)
+            if (filter.OverCrdt != BoolState.All)
             {
                 sWhere += " AND IsNull(OverCrdt,0)= " + (filter.OverCrdt == BoolState.TrueValue ? "1" : "0");
             }
@@ -1717,7 +1714,7 @@ namespace LorsaTix
             {
                 if (!filter.DealInPattern.Equals("")) sWhere += " AND DealInPattern" + s + filter.DealInPattern.Replace("'", "''") + e;
             }
-            if (filter.ShutOut != BoolState.AllValue)
+            if (filter.ShutOut != BoolState.All)
             {
                 sWhere += " AND IsNull(ShutOut,0)= " + (filter.ShutOut == BoolState.TrueValue ? "1" : "0");
             }
@@ -1725,11 +1722,11 @@ namespace LorsaTix
             {
                 if (!filter.DpPriceType.Equals("")) sWhere += " AND DpPriceType" + s + filter.DpPriceType.Replace("'", "''") + e;
             }
-            if (filter.BalancePriceGetFromGoods != BoolState.AllValue)
+            if (filter.BalancePriceGetFromGoods != BoolState.All)
             {
                 sWhere += " AND IsNull(BalancePriceGetFromGoods,0)= " + (filter.BalancePriceGetFromGoods == BoolState.TrueValue ? "1" : "0");
             }
-            if (filter.AllowMinusStock != BoolState.AllValue)
+            if (filter.AllowMinusStock != BoolState.All)
             {
                 sWhere += " AND IsNull(AllowMinusStock,0)= " + (filter.AllowMinusStock == BoolState.TrueValue ? "1" : "0");
             }

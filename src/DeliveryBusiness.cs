@@ -4,13 +4,11 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
-using Torvoza.Common.Bll.CommonBasic;
 using Dorvitec.BusinessInterface;
 using LorsaTix.Base;
 using LorsaTix.Filter;
 using Dorvitec.DB;
 using Dorvitec.Io;
-using Torvoza.Fgs.DAL.Common;
 using Torvoza.Common.Dal;
 using Torvoza.Common.Bll;
 
@@ -1655,12 +1653,12 @@ namespace LorsaTix
                             numbers = numbers.Substring(1);
                         pas[6].Value = numbers;
 
-                        DataAccess.CommandStruct pro2 = new DataAccess.CommandStruct();
-                        pro2.CommandText = "pn_GenericInsertDetailTable";
-                        pro2.CommandType = System.Data.CommandType.StoredProcedure;
-                        pro2.Parameters = pas;
+                        DataAccess.CommandStruct proDetail = new DataAccess.CommandStruct();
+                        proDetail.CommandText = "pn_GenericInsertDetailTable";
+                        proDetail.CommandType = System.Data.CommandType.StoredProcedure;
+                        proDetail.Parameters = pas;
 
-                        da.ExecuteNonQuery(pro2);
+                        da.ExecuteNonQuery(proDetail);
                     }
                 }
 
@@ -1805,7 +1803,7 @@ namespace LorsaTix
         /// </summary>
         /// <param name="billId"></param>
         /// <returns></returns>
-        public DataSet GetDeliveryForSizeHorizontal(string billId, LorsaTix.Filter.OrderType orderType)
+        public DataSet GetDeliveryForSizeHorizontal(string billId, OrderType orderType)
         {
             DataAccess da = new DataAccess();
             IDataParameter[] pars = new IDataParameter[] { 
@@ -1883,7 +1881,7 @@ namespace LorsaTix
             return ds;
         }
 
-        public DataSet GetDeliveryForSizeHorizontal2(string billId, string userId, LorsaTix.Filter.OrderType orderType)
+        public DataSet GetDeliveryForSizeHorizontal2(string billId, string userId, OrderType orderType)
         {
             DataAccess da = new DataAccess();
             IDataParameter[] pars = new IDataParameter[] { 

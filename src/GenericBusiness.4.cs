@@ -455,7 +455,7 @@ namespace LorsaTix {
         /// 查询并返回单据列表；
         /// 参数：类型、仓库、客户、供应、其他过滤
         /// </summary>
-        public DataSet GetBillList(string userNo, DataSet dsBillType, DataSet dsWarehouse, DataSet dsCustomer, DataSet dsSupply, Business.Filter.BillFilter filter) {
+        public DataSet GetBillList(string userNo, DataSet dsBillType, DataSet dsWarehouse, DataSet dsCustomer, DataSet dsSupply, Filter.BillFilter filter) {
             DataAccess da = new DataAccess();
             try {
                 // ManualConnection keeps one connection open across all the batches and the final

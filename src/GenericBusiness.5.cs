@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Data;
+using Dorvitec;
 using Dorvitec.DB;
 using System.Data.SqlClient;
 

@@ -2,8 +2,9 @@ using System;
 using System.Text;
 using System.Data;
 using System.Data.Common;
+using Dorvitec;
 using Dorvitec.DB;
-using Regentsoft.Core;
+using Torvoza.Core;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace LorsaTix

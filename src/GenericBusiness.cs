@@ -10,7 +10,7 @@ using Dorvitec.Io;
 
 namespace LorsaTix
 {
-    public class GenericBusiness
+    public partial class GenericBusiness
     {
 
         /// <summary>

@@ -8,6 +8,7 @@ using Microsoft.Practices.EnterpriseLibrary.Data;
 using LorsaTix.Base;
 using LorsaTix.Filter;
 using Torvoza.Core;
+using Io = Dorvitec.Io;
 
 namespace LorsaTix
 {
@@ -1260,8 +1261,8 @@ namespace LorsaTix
             {
                 if (!filter.SizeTypeID.Equals("")) strwhere = strwhere + " AND SizeTypeID" + bef + SqlText(filter.SizeTypeID) + af;
             }
-            // BoolState.NULL leaves ShutOut unfiltered. A null ShutOut column counts as 0.
-            if (filter.ShutOut != BoolState.NULL)
+            // BoolState.All leaves ShutOut unfiltered. A null ShutOut column counts as 0.
+            if (filter.ShutOut != BoolState.All)
             {
                 strwhere = strwhere + " AND IsNull(ShutOut,0)= " + ((filter.ShutOut == BoolState.TrueValue) ? "1" : "0");
             }

@@ -4,6 +4,7 @@ using System.Data;
 using Dorvitec.DB;
 using LorsaTix.Base;
 using LorsaTix.Filter;
+using Io = Dorvitec.Io;
 
 namespace LorsaTix{
 	public class GoodsColorBusiness

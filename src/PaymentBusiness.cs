@@ -23,18 +23,18 @@ namespace LorsaTix
             int billState = 0;
             switch (payment.ObjectState)
             {
-                case Base.ObjectState.Added:
+                case ObjectState.Added:
                     billState = 1;
                     break;
-                case Base.ObjectState.Modified:
+                case ObjectState.Modified:
                     billState = 2;
                     break;
-                case Base.ObjectState.Deleted:
+                case ObjectState.Deleted:
                     billState = 3;
                     break;
                 // An unchanged receipt never reaches the database; the caller gets back the number
                 // it already had.
-                case Base.ObjectState.Unchanged:
+                case ObjectState.Unchanged:
                 default:
                     return payment.Payment_No;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using LorsaTix.Base;
-using ShopBusinessInterface;
 using Dorvitec.DB;
 using Dorvitec.Io;
 

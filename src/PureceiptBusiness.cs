@@ -7,6 +7,7 @@ using LorsaTix.Base;
 using System.Data;
 using System.Data.SqlClient;
 using Torvoza.Fgs.DAL;
+using Io = Dorvitec.Io;
 
 namespace LorsaTix
 {
@@ -256,7 +257,7 @@ namespace LorsaTix
                 dt.Rows.Add("IsEditRight", filter.IsEditRight ? "1" : "0");
                 parameter.Tables.Add(dt);
 
-                DataTable warehouseDt = Warehouse.Find(parameter).Tables[0];
+                DataTable warehouseDt = Torvoza.Fgs.DAL.Warehouse.Find(parameter).Tables[0];
                 string warehouse = "";
                 foreach (DataRow dr in warehouseDt.Rows)
                 {

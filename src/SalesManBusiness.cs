@@ -248,7 +248,7 @@ namespace LorsaTix
 
             if (GenericBusiness.IsExistsTableColumn("BuisnessMan", "ShutOut"))
             {
-                if (filter.ShutOut != BoolState.AllValue)
+                if (filter.ShutOut != BoolState.All)
                 {
                     string status = "";
 

@@ -22,7 +22,7 @@ namespace LorsaTix
             // The ShopTinCompare/IsUserTable switch picks the extended save path. That path adds
             // the ShopTinSS goods and size tables, two more parameters and pn_SaveShopAccept2. The
             // array sizes below must stay in step with it.
-            bool isUserTable = new Business.GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
+            bool isUserTable = new GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
             int billState = 0;
             // The object state maps to the billState codes the procedures expect: 1 = add, 2 =
             // modify, 3 = delete. For Unchanged nothing is written, and the existing id is
@@ -1110,7 +1110,7 @@ namespace LorsaTix
 		/// <returns>给定编号的收货单，如果未找到则返回null</returns>
 		public ShopAccept GetShopAcceptContainsDetail(string acceptId)
 		{
-            bool isUserTable = new Business.GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
+            bool isUserTable = new GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
 			ShopAccept sa = null;
 			DataAccess da = new DataAccess();
 			IDataParameter[] param1 = new IDataParameter[1];
@@ -1444,7 +1444,7 @@ namespace LorsaTix
 		[Obsolete("请使用Torvoza.Fgs.DAL.Common.dll中的PostBillBusiness.PostedShopAccept")]
 		public void PostedShopAccept(string billId, string postedUser, bool posted)
 		{
-            bool isUserTable = new Business.GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
+            bool isUserTable = new GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
 			if (posted)
 			{
 				DataAccess da=new DataAccess();
@@ -1534,7 +1534,7 @@ namespace LorsaTix
         /// <param name="trans">可外部提供的事务处理Transaction</param>
         public void PostedShopAccept(string billId, string postedUser, bool posted, DataAccess da, IDbTransaction trans)
         {
-            bool isUserTable = new Business.GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
+            bool isUserTable = new GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
             if (posted)
             {
                 DataAccess da0 = new DataAccess();
@@ -1745,7 +1745,7 @@ namespace LorsaTix
         /// <returns></returns>
         public string SaveShopInByCarton(ShopAccept shopAccept, DataSet dsCarton)
         {
-            bool isUserTable = new Business.GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
+            bool isUserTable = new GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
             int billState = 0;
             switch (shopAccept.ObjectState)
             {

@@ -6,15 +6,9 @@ using Dorvitec.DB;
 using System.Data;
 using LorsaTix.Filter;
 using Dorvitec.Io;
-using Dorvitec.DB.SqlClient;
 using Torvoza.Common.Dal;
-using Torvoza.Fgs.DAL.ShopReceive;
-using Dorvitec.Sms.ISms;
-using LorsaTix.UtilService;
 using System.Data.SqlClient;
 using Torvoza.Core;
-using Torvoza.Fgs.DAL.Common;
-using Torvoza.Fgs.DAL.ShopDealeReturn;
 using Torvoza.Fgs.DAL;
 using System.Data.Common;
 

@@ -2,16 +2,10 @@ using System;
 using System.Data;
 using Dorvitec.DB;
 using Dorvitec.Io;
-using TorvozaFgs.BaseData.ShopDealeReturn;
-using TorvozaFgs.BaseData.Common;
 using System.Collections;
 using LorsaTix.Base;
 using LorsaTix.Filter;
-using Torvoza.Fgs.DAL.Customer;
-using Torvoza.Fgs.DAL.CommonInterface;
-using Torvoza.Fgs.DAL.PuReNotice;
 
-using Torvoza.Fgs.DAL.ShopDealeReturn;
 
 namespace LorsaTix
 {

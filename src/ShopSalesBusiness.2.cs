@@ -5,13 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Dorvitec.DB;
 using LorsaTix.Base;
-using Dorvitec.TCommons.ActionCommons;
 using Torvoza.Core;
-using LorsaTix.SPromoEx;
-using LorsaTix.ShopCheck;
-using Dorvitec.Sms.ISms;
-using LorsaTix.SalesCommon;
-using DorvitecLibBusiness;
 
 namespace LorsaTix
 {

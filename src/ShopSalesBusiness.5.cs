@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using LorsaTix.Base;
 using Torvoza.Core;
 using Torvoza.Central;
-using Torvoza.Fgs.DAL.Common;
 using Torvoza.Common.Dal;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;

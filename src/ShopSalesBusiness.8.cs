@@ -7,12 +7,6 @@ using System.Text;
 using System.Globalization;
 using Torvoza.Core;
 using System.Collections;
-using Torvoza.Fgs.DAL.Common;
-using Torvoza.Fgs.DAL.Delivery;
-using Torvoza.Fgs.DAL.ShopReceive;
-using Torvoza.Fgs.DAL.PuReceipt;
-using Torvoza.Fgs.DAL.Stock;
-using Torvoza.Fgs.DAL.ShopDealeReturn;
 
 namespace LorsaTix
 {
@@ -20,7 +14,7 @@ namespace LorsaTix
     /// Retail shop back-office queries and saves. The methods that build temp tables keep one
     /// connection open, so those tables stay alive across steps.
     /// </summary>
-    public class ShopSalesBusiness
+    public partial class ShopSalesBusiness
     {
         public string SaveBuOrder(string customer_id, string manual_id,
             DateTime order_date, string userid, string remark,

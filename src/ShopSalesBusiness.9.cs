@@ -12,15 +12,11 @@ using System.Text;
 using Torvoza.Core;
 using Torvoza.Central;
 using System.Data.Common;
-using Torvoza.Fgs.DAL.Delivery;
-using Torvoza.Fgs.DAL.Stock;
 
 namespace LorsaTix
 {
-    public class ShopSalesBusiness
+    public partial class ShopSalesBusiness
     {
-        public Type pluginType = null;
-        public object pluginObject = null;
 
         /// <summary>
         /// 调用插件中的方法，在存储过程之前

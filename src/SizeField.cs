@@ -121,7 +121,7 @@ namespace LorsaTix
                 strGetSizeField += ") ";
                 return strGetSizeField;
             }
-            else return GetSizeSumField(intSizeCount, Prev);
+            else return hasSum ? GetSizeSumField(intSizeCount, Prev) : GetSizeAddField(intSizeCount, Prev);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace LorsaTix
             result.Append("0");
             for (int i = 1; i <= sizeCount; i++)
             {
-                result.AppendFormat("+ISNULL(S{0},0)", i);
+                result.AppendFormat("+ISNULL({0}S{1},0)", sizePre, i);
             }
             return result.ToString();
         }

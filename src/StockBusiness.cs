@@ -1,11 +1,9 @@
 using System;
 using System.Text;
 using System.Data;
-using Dorvitec.Model;
 using Dorvitec.DB;
 using Dorvitec.Io;
 using LorsaTix.Base;
-using LorsaTix.ExpandMethod;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using Torvoza.Core;

@@ -146,7 +146,7 @@ namespace LorsaTix
                 if (!filter.Zipcode.Equals("")) result = result + " AND Zipcode" + tempBegin + EscapeSqlValue(filter.Zipcode) + tempEnd;
             }
 
-            if (filter.ShutOut!=BoolState.NONE)
+            if (filter.ShutOut!=BoolState.All)
             {
                 result += " AND IsNull(ShutOut,0)= " + (filter.ShutOut == BoolState.TrueValue ? "1" : "0");
             }

@@ -6,14 +6,8 @@ using System.Data;
 using Dorvitec.Io;
 
 using Torvoza;
-using Common;
-using Torvoza.Fgs.Common.Bll.Delivery;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;
-using Torvoza.Fgs.Common.Dal.Delivery.Fetch;
-using Torvoza.Fgs.Common.Dal.Delivery;
-using Torvoza.Fgs.Bll.Delivery;
-using Torvoza.Dimp.Bll;
 using Torvoza.Central;
 using Torvoza.Core;
 using Dorvitec.DB;
@@ -35,16 +29,16 @@ namespace LorsaTix
             int billState = 0;
             switch (tokenCoil.ObjectState)
             {
-                case Base.ObjectState.Added:
+                case ObjectState.Added:
                     billState = 1;
                     break;
-                case Base.ObjectState.Modified:
+                case ObjectState.Modified:
                     billState = 2;
                     break;
-                case Base.ObjectState.Deleted:
+                case ObjectState.Deleted:
                     billState = 3;
                     break;
-                case Base.ObjectState.Unchanged:
+                case ObjectState.Unchanged:
                 default:
                     return tokenCoil.TokenCoilId;
             }
@@ -219,20 +213,20 @@ namespace LorsaTix
 
             switch (filter.PostedState)
             {
-                case Filter.PostState.Posted:
+                case PostState.Posted:
                     fil += " AND posted=1";
                     break;
-                case Filter.PostState.Unposted:
+                case PostState.Unposted:
                     fil += " AND posted<>1";
                     break;
             }
 
             switch (filter.DeposeState)
             {
-                case Filter.DeposeState.Deposed:
+                case DeposeState.Deposed:
                     fil += " AND depose=1";
                     break;
-                case Filter.DeposeState.usable:
+                case DeposeState.usable:
                     fil += " AND depose<>1";
                     break;
             }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Text;
 using LorsaTix.Base;
 using Dorvitec.DB;
+using Io = Dorvitec.Io;
 
 namespace LorsaTix
 {

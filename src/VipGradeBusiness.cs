@@ -4,6 +4,7 @@ using System.Text;
 
 using Dorvitec.DB;
 using LorsaTix.Base;
+using Io = Dorvitec.Io;
 namespace LorsaTix
 {
     /// <summary>

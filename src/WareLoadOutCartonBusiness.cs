@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using Dorvitec.DB;
+using Io = Dorvitec.Io;
 
 
 namespace LorsaTix

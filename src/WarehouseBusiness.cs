@@ -298,15 +298,15 @@ namespace LorsaTix
                 if (!filter.Address.Equals(""))
                     filterStr += " AND Address" + like + EscapeSqlValue(filter.Address) + like2;
             }
-            if (filter.Tag != BoolState.NULL)
+            if (filter.Tag != BoolState.All)
             {
                 filterStr += " AND IsNull(Tag,0)= " + (filter.Tag == BoolState.TrueValue ? "1" : "0");
             }
-            if (filter.AllowMinusStock != BoolState.NULL)
+            if (filter.AllowMinusStock != BoolState.All)
             {
                 filterStr += " AND IsNull(AllowMinusStock,0)= " + (filter.AllowMinusStock == BoolState.TrueValue ? "1" : "0");
             }
-            if (filter.ShutOut != BoolState.NULL)
+            if (filter.ShutOut != BoolState.All)
             {
                 filterStr += " AND IsNull(ShutOut,0)= " + (filter.ShutOut == BoolState.TrueValue ? "1" : "0");
             }

@@ -1,5 +1,4 @@
 using System;
-using Dorvitec.Common.Logging;
 using Dorvitec.BusinessInterface;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Policy;

@@ -1,5 +1,4 @@
 using System;
-using Dorvitec.DataAccess;
 using Dorvitec.BusinessInterface;
 
 namespace LorsaTix.Base

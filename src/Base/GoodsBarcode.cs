@@ -1,4 +1,3 @@
-using Dorvitec.DataAccess;
 using Dorvitec.BusinessInterface;
 
 namespace LorsaTix.Base

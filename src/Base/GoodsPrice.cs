@@ -1,8 +1,4 @@
 using System.Data.SqlClient;
-using DorvitecLibDB;
-using DorvitecLibTcpIo;
-using Torvoza.Commons;
-using LorsaTix.SPromoEx;
 using System.Security.Cryptography;
 using Dorvitec.TCommons;
 using LorsaTix;

@@ -1,4 +1,3 @@
-using Dorvitec.Common.Logging;
 using Dorvitec.BusinessInterface;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Policy;

@@ -70,7 +70,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Assigning null replaces the empty default array and callers then need a null check.
         /// </summary>
-        public LorsaTix.Base.Properties.BillDetail3[] BillDetail3
+        public BillDetail3[] BillDetail3
         {
             get
             {
@@ -82,7 +82,7 @@ namespace LorsaTix.Base
             }
         }
 
-        public LorsaTix.Base.Properties.BillDetail2[] BillDetail2
+        public BillDetail2[] BillDetail2
         {
             get
             {
@@ -326,7 +326,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Empty arrays, not null, so a notice without lines still yields Length 0.
         /// </summary>
-        private Properties.BillDetail3[] billDetail3 = new Properties.BillDetail3[0];
-        private Properties.BillDetail2[] billDetail2 = new Properties.BillDetail2[0];
+        private BillDetail3[] billDetail3 = new BillDetail3[0];
+        private BillDetail2[] billDetail2 = new BillDetail2[0];
     }
 }

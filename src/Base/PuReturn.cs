@@ -64,7 +64,7 @@ namespace LorsaTix.Base
 		/// <summary>
 		/// The setter accepts null and then replaces the empty default array.
 		/// </summary>
-		public LorsaTix.Base.Properties.BillDetail3[] BillDetail3
+		public BillDetail3[] BillDetail3
 		{
 			get
 			{
@@ -76,7 +76,7 @@ namespace LorsaTix.Base
 			}
 		}
 
-		public LorsaTix.Base.Properties.BillDetail2[] BillDetail2
+		public BillDetail2[] BillDetail2
 		{
 			get
 			{
@@ -323,7 +323,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Zero-length defaults keep Length and foreach usable on a fresh record.
         /// </summary>
-        private Properties.BillDetail3[] billDetail3 = new Properties.BillDetail3[0];
-        private Properties.BillDetail2[] billDetail2 = new Properties.BillDetail2[0];
+        private BillDetail3[] billDetail3 = new BillDetail3[0];
+        private BillDetail2[] billDetail2 = new BillDetail2[0];
 	}
 }

@@ -68,7 +68,7 @@ namespace LorsaTix.Base
 		/// The setter stores whatever array it is given, including null, which undoes the
 		/// empty-array default set below.
 		/// </summary>
-		public Properties.BillDetail3[] BillDetail3
+		public BillDetail3[] BillDetail3
 		{
 			get
             {
@@ -80,7 +80,7 @@ namespace LorsaTix.Base
 			}
 		}
 
-		public Properties.BillDetail2[] BillDetail2
+		public BillDetail2[] BillDetail2
 		{
 			get
             {
@@ -287,7 +287,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Zero-length arrays so a record with no detail lines reads as empty rather than null.
         /// </summary>
-        private Properties.BillDetail3[] billDetail3 = new Properties.BillDetail3[0];
-        private Properties.BillDetail2[] billDetail2 = new Properties.BillDetail2[0];
+        private BillDetail3[] billDetail3 = new BillDetail3[0];
+        private BillDetail2[] billDetail2 = new BillDetail2[0];
 	}
 }

@@ -101,7 +101,7 @@ namespace LorsaTix.Base
 		/// <summary>
 		/// The setter takes any array, null included, and drops the empty-array default.
 		/// </summary>
-		public LorsaTix.Base.Properties.BillDetail3[] BillDetail3
+		public BillDetail3[] BillDetail3
 		{
 			get
 			{
@@ -113,7 +113,7 @@ namespace LorsaTix.Base
 			}
 		}
 
-		public LorsaTix.Base.Properties.BillDetail2[] BillDetail2
+		public BillDetail2[] BillDetail2
 		{
 			get
 			{
@@ -498,7 +498,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Zero-length defaults so empty detail lists never come back as null on a new record.
         /// </summary>
-        private Properties.BillDetail3[] billDetail3 = new Properties.BillDetail3[0];
-        private Properties.BillDetail2[] billDetail2 = new Properties.BillDetail2[0];
+        private BillDetail3[] billDetail3 = new BillDetail3[0];
+        private BillDetail2[] billDetail2 = new BillDetail2[0];
 	}
 }

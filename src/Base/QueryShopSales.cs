@@ -1,7 +1,5 @@
 using System.Web;
-using Dorvitec.Common.Logging;
 using Dorvitec.BusinessInterface;
-using Dorvitec.BusinessAssist;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Policy;
 

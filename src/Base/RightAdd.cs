@@ -40,11 +40,7 @@ namespace LorsaTix.Base
         private string moduleName;
 
 
-        /// <summary>
-        /// Written as Base.ObjectState, which resolves to the same type the other records use
-        /// inside LorsaTix.Base.
-        /// </summary>
-        public Base.ObjectState ObjectState
+        public ObjectState ObjectState
         {
             get
             {

@@ -1,8 +1,6 @@
 using System;
 using System.Web;
-using Dorvitec.Common.Logging;
 using Dorvitec.BusinessInterface;
-using Dorvitec.BusinessAssist;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Policy;
 

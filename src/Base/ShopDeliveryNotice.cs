@@ -1,9 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using DorvitecLibDB;
-using DorvitecLibTcpIo;
-using Torvoza.Commons;
-using LorsaTix.SPromoEx;
 using System.Security.Cryptography;
 
 using Torvoza.Common.Bll;

@@ -84,7 +84,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Null may be assigned and then overrides the empty default.
         /// </summary>
-        public LorsaTix.Base.Properties.BillDetail3[] BillDetail3
+        public BillDetail3[] BillDetail3
         {
             get
             {
@@ -96,7 +96,7 @@ namespace LorsaTix.Base
             }
         }
 
-        public LorsaTix.Base.Properties.BillDetail2[] BillDetail2
+        public BillDetail2[] BillDetail2
         {
             get
             {
@@ -389,7 +389,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Empty arrays so a picking bill with no lines still reads as Length 0.
         /// </summary>
-        private Properties.BillDetail3[] billDetail3 = new Properties.BillDetail3[0];
-        private Properties.BillDetail2[] billDetail2 = new Properties.BillDetail2[0];
+        private BillDetail3[] billDetail3 = new BillDetail3[0];
+        private BillDetail2[] billDetail2 = new BillDetail2[0];
     }
 }

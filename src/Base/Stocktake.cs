@@ -91,7 +91,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// The setter accepts null and replaces the empty default array.
         /// </summary>
-        public Properties.BillDetail3[] BillDetail3
+        public BillDetail3[] BillDetail3
         {
             get
             {
@@ -103,7 +103,7 @@ namespace LorsaTix.Base
             }
         }
 
-        public Properties.BillDetail2[] BillDetail2
+        public BillDetail2[] BillDetail2
         {
             get
             {
@@ -352,7 +352,7 @@ namespace LorsaTix.Base
         /// <summary>
         /// Zero-length arrays so an empty stocktake has no null line lists.
         /// </summary>
-        private Properties.BillDetail3[] billDetail3 = new Properties.BillDetail3[0];
-        private Properties.BillDetail2[] billDetail2 = new Properties.BillDetail2[0];
+        private BillDetail3[] billDetail3 = new BillDetail3[0];
+        private BillDetail2[] billDetail2 = new BillDetail2[0];
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Dorvitec.Common.Logging;
 using Dorvitec.BusinessInterface;
 
 namespace LorsaTix.Base{

@@ -1,18 +1,9 @@
 using System;
 using System.Data.SqlClient;
-using DorvitecLibDB;
-using DorvitecLibTcpIo;
-using Torvoza.Commons;
-using LorsaTix.SPromoEx;
 using System.Security.Cryptography;
 using Torvoza.Common.Bll;
 using Torvoza.Common.Dal;
 
-using Torvoza.Fgs.DAL.Delivery;
-using Torvoza.Fgs.DAL.ShopReceive;
-using Torvoza.Fgs.DAL.PuReceipt;
-using Torvoza.Fgs.DAL.Stock;
-using Torvoza.Fgs.DAL.ShopDealeReturn;
 
 namespace LorsaTix.Base
 {

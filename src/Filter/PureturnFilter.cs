@@ -65,7 +65,7 @@ namespace LorsaTix.Filter
 		{
 		}
 		#region Public Properties/////////////////////////////
-		public LorsaTix.FilterType.CompareType CompareType
+		public FilterType.CompareType CompareType
 		{
 			get{return compareType;}
 			set{compareType = value;}
