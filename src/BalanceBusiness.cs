@@ -558,7 +558,7 @@ namespace LorsaTix
         {
             if (posted)
             {
-                Torvoza.Fgs.DAL.PostBillBusiness.Post(billId, "Warehouse_No", "Balance", "BalanceGoods", "BalanceDetail", "BalanceID", "BalanceGoodsID", postedUser,
+                PostBillBusiness.Post(billId, "Warehouse_No", "Balance", "BalanceGoods", "BalanceDetail", "BalanceID", "BalanceGoodsID", postedUser,
                     DateTime.Today, -1, 1, true, true, "智能分公司", "损益单");
             }
             else

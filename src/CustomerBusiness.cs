@@ -121,7 +121,7 @@ namespace LorsaTix
        {
            StringBuilder sbCommand = new StringBuilder();
            sbCommand.AppendLine("SELECT Customer_ID, Abbrev, Customer_Na, Level");
-           if (Generic.ExistColumn("Customer", "ParentChannelID"))
+           if (GenericBusiness.IsExistsTableColumn("Customer", "ParentChannelID"))
            {
                sbCommand.AppendLine("     , ParentChannelID");
            }
@@ -214,7 +214,7 @@ namespace LorsaTix
         /// <returns>返回客户数据集</returns>
         public static DataSet Find(DataSet dsFindCondition)
         {
-            bool isExistOrganizationID = Generic.ExistColumn("Customer", "OrganizationID");
+            bool isExistOrganizationID = GenericBusiness.IsExistsTableColumn("Customer", "OrganizationID");
             StringBuilder sbFrom = new StringBuilder();
             StringBuilder sbWhere = new StringBuilder();
             StringBuilder mergeSql = new StringBuilder();

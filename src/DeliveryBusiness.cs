@@ -1162,7 +1162,7 @@ namespace LorsaTix
                     sDeliveryCopyToShopTin = new GenericBusiness().GetOptions("DeliveryCopyToShopTin").ToString();
                     if (sDeliveryCopyToShopTin == "1")
                     {
-                        BDeliveryCopyToShopTin = Torvoza.Fgs.DAL.Customer.IsAutoBuildBill(customerID);
+                        BDeliveryCopyToShopTin = new CustomerBusiness().IsAutoBuildBill(customerID);
                         BShopTinCompare = new GenericBusiness().IsExistObject("ShopTinCompare", "IsUserTable");
                     }
                 }

@@ -33,8 +33,8 @@ namespace LorsaTix
             if (dtBarcodeSetting == null || dtBarcodeSetting.Rows.Count == 0)
             {
                 OptionsBusiness options = new OptionsBusiness();
-                barcodeFormat = Generic.GetOptions("BarcodeStartNum").Trim();
-                barcodeLength = Generic.GetOptions("BarcodeEndNum").Trim();
+                barcodeFormat = new GenericBusiness().GetOptions("BarcodeStartNum").Trim();
+                barcodeLength = new GenericBusiness().GetOptions("BarcodeEndNum").Trim();
                 if (!barcodeFormat.Equals("0") && !barcodeFormat.Equals("")
                     && !barcodeLength.Equals("0") && !barcodeLength.Equals(""))
                 {

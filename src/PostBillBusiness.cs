@@ -161,7 +161,7 @@ namespace LorsaTix
 
             // PostedTime is only set when the main table has that column. The parameter is still
             // added either way.
-            postedTimeExist = Generic.ExistColumn(mainTable, "PostedTime");
+            postedTimeExist = GenericBusiness.IsExistsTableColumn(mainTable, "PostedTime");
             sb.Length = 0;
             // The table and column names are placed in brackets inside the SQL text and are not
             // parameters. Callers must pass real schema names.
@@ -261,7 +261,7 @@ namespace LorsaTix
 
             #region 写单据表过账标志
 
-            postedTimeExist = Generic.ExistColumn(mainTable, "PostedTime");
+            postedTimeExist = GenericBusiness.IsExistsTableColumn(mainTable, "PostedTime");
             sb.Length = 0;
             sb.AppendFormat("UPDATE [{0}] SET Posted=1,PostedDate=@PostedDate,PostUser=@PostUser{1}",
                 mainTable, postedTimeExist ? ",PostedTime=@PostedTime" : "");

@@ -753,7 +753,7 @@ namespace LorsaTix
 
                     // The stock posting runs last inside the transaction and is dated today, not
                     // the receipt date. The remark chosen by receipt type is passed along.
-                    Torvoza.Fgs.DAL.PostBillBusiness.Post(da, transaction, billId, "Warehouse_No", "Pureceipt", "PureceiptGoods", "PureceiptDetail", "PureceiptID", "PureceiptGoodsID", postedUser, DateTime.Today, 1, 1, true, true,"智能分公司", remark);
+                    PostBillBusiness.Post(da, transaction, billId, "Warehouse_No", "Pureceipt", "PureceiptGoods", "PureceiptDetail", "PureceiptID", "PureceiptGoodsID", postedUser, DateTime.Today, 1, 1, true, true,"智能分公司", remark);
 
 
                     transaction.Commit();

@@ -41,7 +41,7 @@ namespace LorsaTix
                     //创建数据临时表，用来存储重算后的库存数据
                     string sDataTable = GetCustomerStockTable(db, conn, Customer_ID);
                     
-                    int maxSizeCount= Generic.GetMaxSizeCount();
+                    int maxSizeCount= new GenericBusiness().GetMaxSizeCount();
                     string sizeField = SizeField.GetSizeAddField(maxSizeCount, "", "Quantity");
 
 
@@ -170,8 +170,8 @@ namespace LorsaTix
                     //更新单头
                     string tableName = "CStock";
                     string customerFieldName = "Customer_ID";
-                    int maxSizeCount = Torvoza.Fgs.DAL.Generic.GetMaxSizeCount();
-                    string sizeFieldForInsert = Torvoza.Fgs.DAL.SizeField.GetSizeFieldForInsert(maxSizeCount, "");
+                    int maxSizeCount = new GenericBusiness().GetMaxSizeCount();
+                    string sizeFieldForInsert = SizeField.GetSizeFieldForInsert(maxSizeCount, "");
                     string prefix = GetOptions(db, tran, "Zone");
                     // The code prefix is the Zone option right-padded to 3 characters with '0'
                     // plus "X", giving 4 characters followed by 11 digits. For example, Zone "7"
@@ -323,8 +323,8 @@ namespace LorsaTix
                     centerDB.ExecuteNonQuery(cmdStruct);
 
                     //查询重算后的数据
-                    int maxSizeCount = Torvoza.Fgs.DAL.Generic.GetMaxSizeCount();
-                    string sizeField = Torvoza.Fgs.DAL.SizeField.GetSizeAddField(maxSizeCount, "", "Quantity");
+                    int maxSizeCount = new GenericBusiness().GetMaxSizeCount();
+                    string sizeField = SizeField.GetSizeAddField(maxSizeCount, "", "Quantity");
 
                     sb.Clear();
                     sb.AppendFormat("SELECT A.*, G.Goods_Name, G.UnitPrice, G.Pattern, G.Item, G.Size_Class, VGC.Color, {0} \n", sizeField);

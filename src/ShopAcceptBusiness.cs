@@ -1563,9 +1563,9 @@ namespace LorsaTix
                         break;
                 }
                 if (isUserTable)
-                    Torvoza.Fgs.DAL.PostBillBusiness.PostShopTinSS(billId, postedUser, DateTime.Today, true, "智能分公司", sMemType, da, trans);
+                    PostBillBusiness.PostShopTinSS(billId, postedUser, DateTime.Today, true, "智能分公司", sMemType, da, trans);
                 else
-                    Torvoza.Fgs.DAL.PostBillBusiness.Post(billId, "TinShop", "ShopTin", "ShopTinGoods", "ShopTinDetail", "ShopTinID", "ShopTinGoodsID", postedUser, DateTime.Today, 1, 2, true, true, "智能分公司", sMemType, da, trans);
+                    PostBillBusiness.Post(billId, "TinShop", "ShopTin", "ShopTinGoods", "ShopTinDetail", "ShopTinID", "ShopTinGoodsID", postedUser, DateTime.Today, 1, 2, true, true, "智能分公司", sMemType, da, trans);
             }
             else
             {

@@ -704,7 +704,7 @@ namespace LorsaTix
             if (posted)
             {
                 string remark = "店铺损益";
-                Torvoza.Fgs.DAL.PostBillBusiness.Post(billId, "Customer_ID", "Balance", "BalanceGoods", "BalanceDetail", "BalanceID", "BalanceGoodsID", postedUser, System.DateTime.Today,
+                PostBillBusiness.Post(billId, "Customer_ID", "Balance", "BalanceGoods", "BalanceDetail", "BalanceID", "BalanceGoodsID", postedUser, System.DateTime.Today,
                     -1, 2, true, true, "智能分公司", remark);
             }
             else

@@ -929,7 +929,7 @@ namespace LorsaTix
                 string moduleId = "ShopApplyOut";
                 string remark = "店铺调出";
 
-                Torvoza.Fgs.DAL.PostBillBusiness.Post(da, tran, billId, "TOutShop", "ShopTout", "ShopToutGoods", "ShopToutDetail", "ShopToutID", "ShopToutGoodsID", postedUser, DateTime.Today, -1, 2, true, true, "智能分公司", remark);
+                PostBillBusiness.Post(da, tran, billId, "TOutShop", "ShopTout", "ShopToutGoods", "ShopToutDetail", "ShopToutID", "ShopToutGoodsID", postedUser, DateTime.Today, -1, 2, true, true, "智能分公司", remark);
                 StringBuilder sb = new StringBuilder();
 
                 // The option is read for the receiving shop. Only when it is "1" is a receiving

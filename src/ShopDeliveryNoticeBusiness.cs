@@ -646,7 +646,7 @@ namespace LorsaTix
         {
             if (posted)
             {
-                Torvoza.Fgs.DAL.PostBillBusiness.Post(billId, "ToutShop", "ShopTout", "ShopToutGoods", "ShopToutDetail",
+                PostBillBusiness.Post(billId, "ToutShop", "ShopTout", "ShopToutGoods", "ShopToutDetail",
                     "ShopToutID", "ShopToutGoodsID", postedUser, DateTime.Today, -1, 2,
                     true, true, "智能分公司", "店铺调出");
             }

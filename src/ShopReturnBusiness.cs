@@ -886,7 +886,7 @@ namespace LorsaTix
                         remark = "店铺退货";
                         break;
                 }
-                Torvoza.Fgs.DAL.PostBillBusiness.Post(billId, "Customer_ID", "Dealereturn", "DealereturnGoods", "DealereturnDetail", "DealereturnID", "DealereturnGoodsID", postedUser, DateTime.Today, -1, 2, true, true, "智能分公司", remark);
+                PostBillBusiness.Post(billId, "Customer_ID", "Dealereturn", "DealereturnGoods", "DealereturnDetail", "DealereturnID", "DealereturnGoodsID", postedUser, DateTime.Today, -1, 2, true, true, "智能分公司", remark);
 
                 //店铺退货要转换成采购入库单
                 if (remark == "店铺退货" & IsAutoBuildBill)

@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using Dorvitec.DB;
 using LorsaTix.Base;
 using Torvoza.Core;
+using LorsaTix.SPromoEx;
 
 namespace LorsaTix
 {

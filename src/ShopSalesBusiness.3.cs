@@ -442,9 +442,9 @@ namespace LorsaTix
                 // WriteStock. It uses the same connection and transaction, so a posting failure
                 // undoes the whole sale.
                 if (bSelfCustomer)
-                    Torvoza.Fgs.DAL.PostBillBusiness.WriteStock(dataAccess, transaction, maxbillid, "Check", "CheckGoods", "CheckDetail", "CheckID", "CheckGoodsID", "Customer_ID", iMaximumNumberSize, -1, 2);
+                    PostBillBusiness.WriteStock(dataAccess, transaction, maxbillid, "Check", "CheckGoods", "CheckDetail", "CheckID", "CheckGoodsID", "Customer_ID", iMaximumNumberSize, -1, 2);
                 else
-                    Torvoza.Fgs.DAL.PostBillBusiness.WriteStock(dataAccess, transaction, maxbillid, "CheckL", "CheckLGoods", "CheckLDetail", "CheckID", "CheckGoodsID", "Customer_ID", iMaximumNumberSize, -1, 2);
+                    PostBillBusiness.WriteStock(dataAccess, transaction, maxbillid, "CheckL", "CheckLGoods", "CheckLDetail", "CheckID", "CheckGoodsID", "Customer_ID", iMaximumNumberSize, -1, 2);
 
 				transaction.Commit();
                 // The log is written after Commit. If logging throws, the sale is already saved,

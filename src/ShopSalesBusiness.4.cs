@@ -488,7 +488,7 @@ namespace LorsaTix
             var sb = new StringBuilder();
 
             int checkTokenCoilMode = 0;
-            string vipTableName = Torvoza.Fgs.DAL.Generic.GetTempTableName();
+            string vipTableName = DatabaseService.NewTempTableName();
 
             // This is set before the first statement. The options query, the SELECT INTO, the
             // index and the voucher query all run through this one DataAccess.
@@ -574,8 +574,8 @@ namespace LorsaTix
                 sb.AppendLine("              OR NOT EXISTS (SELECT 1 FROM TokenCoilCust WITH (NOLOCK) WHERE TokenCoilID = a.TokenCoilID) )");
                 // A second shop filter on TokenCoilUseID is applied only when both tables have
                 // that column. A voucher must pass both filters.
-                if (Generic.ExistColumn("TokenCoil", "TokenCoilUseID") &&
-                    Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID"))
+                if (GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") &&
+                    GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID"))
                 {
                     sb.AppendLine(
                         "AND (EXISTS(SELECT 1 FROM TokenCoilCust WITH (NOLOCK) WHERE TokenCoilUseID=A.TokenCoilUseID AND Customer_ID=@CustomerID)");

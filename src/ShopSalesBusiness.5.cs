@@ -173,8 +173,8 @@ namespace LorsaTix
                 #region 使用店铺范围和代用券使用店铺
                 // The use-range filter is added only when both tables carry TokenCoilUseID, so
                 // databases without that column still get a query that runs.
-                if (Generic.ExistColumn("TokenCoil", "TokenCoilUseID") &&
-                    Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID"))
+                if (GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") &&
+                    GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID"))
                 {
                     sbSql.AppendLine("AND (EXISTS(SELECT 1 FROM TokenCoilCust WHERE TokenCoilUseID=A.TokenCoilUseID AND Customer_ID=@CustomerID)");
                     sbSql.AppendLine(" OR NOT EXISTS(SELECT 1 FROM TokenCoilCust WHERE TokenCoilUseID=A.TokenCoilUseID) )");

@@ -1655,7 +1655,7 @@ namespace LorsaTix
                     sqlOrder = string.Format("SELECT SUBSTRING(MAX(RetailOrderID),5,20) FROM KS2_RetailOrder WHERE RetailOrderID LIKE '{0}%'", orderPrefix.Replace("'", "''"));
                     int orderNo = Torvoza.Core.ConvertService.ConvertToInt(dataAccess.NewCommand(sqlOrder, dataAccess.Connection, dbTransaction).ExecuteScalar());
 
-                    string o2oKsCustomerID = Torvoza.Core.ConvertService.ConvertToString(Torvoza.Fgs.DAL.OptionsSetNet.GetOptionDataByName("KS2_AllChannelO2oKsCustomerID")).Replace("'", "''");
+                    string o2oKsCustomerID = Torvoza.Core.ConvertService.ConvertToString(new GenericBusiness().GetOptions("KS2_AllChannelO2oKsCustomerID")).Replace("'", "''");
                     sqlOrder = "SELECT LogisticsID FROM KS2_Customer WHERE KSCustomer_ID='" + o2oKsCustomerID + "'";
                     string logisticsID = Torvoza.Core.ConvertService.ConvertToString(dataAccess.NewCommand(sqlOrder, dataAccess.Connection, dbTransaction).ExecuteScalar());
                     sqlOrder = "SELECT a.EExpressType FROM KS2_Customer a WHERE a.KSCustomer_ID='" + o2oKsCustomerID + "'";
@@ -1935,7 +1935,7 @@ namespace LorsaTix
                     cs.Parameters = new IDataParameter[7];
                     cs.Parameters[0] = dataAccess.AddParameter("@VipAddValueID", DataAccess.DataType.Var);
                     // The add-value number comes from a helper that is outside this transaction.
-                    cs.Parameters[0].Value = Torvoza.Common.Dal.Commons.GetNewBillNo("V", "VipAddValue", "VipAddValueID", shopSales.CustomerId);
+                    cs.Parameters[0].Value = GenericBusiness.GetNewBillNo("V", "VipAddValue", "VipAddValueID", shopSales.CustomerId);
                     cs.Parameters[1] = dataAccess.AddParameter("@UserNo", DataAccess.DataType.Var);
                     cs.Parameters[1].Value = shopSales.UserId;
                     cs.Parameters[2] = dataAccess.AddParameter("@Remark", DataAccess.DataType.Var);
@@ -1975,9 +1975,9 @@ namespace LorsaTix
                 if (!string.IsNullOrEmpty(shopSales.VipId))
                 {
                     string vipIdText = shopSales.VipId.Replace("'", "''");
-                    string addIntegeralType = Torvoza.Fgs.DAL.ChannelOptionsSet.GetCustomerOptionData(shopSales.CustomerId, "Cust_VipRecommendOptions");
-                    string recomPercent = Torvoza.Fgs.DAL.ChannelOptionsSet.GetCustomerOptionData(shopSales.CustomerId, "Cust_VipRecommendPercent");
-                    string isReturnIntegral = Torvoza.Fgs.DAL.ChannelOptionsSet.GetCustomerOptionData(shopSales.CustomerId, "Cust_VipRecommendReturn");
+                    string addIntegeralType = new GenericBusiness().GetCustomerOptions(shopSales.CustomerId, "Cust_VipRecommendOptions");
+                    string recomPercent = new GenericBusiness().GetCustomerOptions(shopSales.CustomerId, "Cust_VipRecommendPercent");
+                    string isReturnIntegral = new GenericBusiness().GetCustomerOptions(shopSales.CustomerId, "Cust_VipRecommendReturn");
                     // Putting "0" in front keeps an empty setting convertible, so an empty percent
                     // gives a rate of 0.
                     decimal recomRate = Torvoza.Core.ConvertService.ConvertToDecimal("0" + recomPercent);
@@ -2030,7 +2030,7 @@ namespace LorsaTix
                             case "1":
                                 break;
                             case "2":
-                                fNum = Torvoza.Fgs.DAL.Generic.GetNewBillNo("V", "VipAddIntegral", "VipAddIntegralID", "");
+                                fNum = GenericBusiness.GetNewBillNo("V", "VipAddIntegral", "VipAddIntegralID", "");
                                 strSaleType.Clear();
 
                                 // A normal sale gives referral points only when this member and
@@ -2075,7 +2075,7 @@ namespace LorsaTix
                                 dataAccess.NewCommand(strSaleType.ToString(), dataAccess.Connection, dbTransaction).ExecuteNonQuery();
                                 break;
                             case "3":
-                                fNum = Torvoza.Fgs.DAL.Generic.GetNewBillNo("V", "VipAddIntegral", "VipAddIntegralID", "");
+                                fNum = GenericBusiness.GetNewBillNo("V", "VipAddIntegral", "VipAddIntegralID", "");
 
                                 strSaleType.Clear();
                                 strSaleType.AppendLine(";WITH cteTotalIntegral");
@@ -2199,7 +2199,7 @@ namespace LorsaTix
                 {
                     // Both the shop option and the global option must be true before the tokens
                     // used by the original bill are released back.
-                    if (Common.ToBool(Torvoza.Fgs.DAL.ChannelOptionsSet.GetCustomerOptionData(shopSales.CustomerId, "Cust_PosReturnBillRollBackCoupon")))
+                    if (Common.ToBool(new GenericBusiness().GetCustomerOptions(shopSales.CustomerId, "Cust_PosReturnBillRollBackCoupon")))
                     {
                         // The option name ends with a trailing space, and it is looked up exactly
                         // as written.

@@ -2033,7 +2033,7 @@ namespace LorsaTix
 
                 // The stored procedure is used when it exists. Otherwise the inline query below
                 // collects labels that other bills touched on or after the day after the date.
-                if (Generic.IsExistObject("p_GetLabelAfterDate", "IsProcedure"))
+                if (new GenericBusiness().IsExistObject("p_GetLabelAfterDate", "IsProcedure"))
                 {
                     list.Clear();
                     dataParameter = dataAccess.AddParameter("@Date", DataAccess.DataType.DateTime);

@@ -135,7 +135,7 @@ namespace LorsaTix
                 int quantity = 0;
                 // Option value "1" recalculates stock for this goods from DateTime.MinValue up to
                 // now into a temporary table. That table is then queried instead of cstock.
-                bool calcStkByConFlag = Torvoza.Fgs.DAL.ChannelOptionsSet.GetCustomerOptionData(customerId, "Cust_PosSaleCheckStockType").Trim() == "1";
+                bool calcStkByConFlag = new GenericBusiness().GetCustomerOptions(customerId, "Cust_PosSaleCheckStockType").Trim() == "1";
                 DataAccess dalHelper = new DataAccess();
                 // The recalculated table is only valid while its session lives, so the helper
                 // keeps one connection for the recalculation and the query that reads it.
@@ -1855,7 +1855,7 @@ namespace LorsaTix
                 isTrans = true;
                 // The shown callers pass 1 here for a warehouse and 2 in UpdateStockByCustomer for
                 // a customer, together with the same recalculated table name.
-                Torvoza.Fgs.DAL.PostBillBusiness.WriteStock(da, tran, dataTable, nMaxSizeCount, 1, warehouseId, true);
+                PostBillBusiness.WriteStock(da, tran, dataTable, nMaxSizeCount, 1, warehouseId, true);
                 tran.Commit();
                 new GenericBusiness().WriteLog("服务端", string.Empty, "仓库结存", "更新当前库存", date, warehouseId,
                     "智能分公司", string.Empty, string.Empty, string.Empty);
@@ -1904,7 +1904,7 @@ namespace LorsaTix
                     dbCmd.CommandTimeout = 600000;
                     dbCmd.ExecuteNonQuery();
 
-                    string warePmMode = Torvoza.Fgs.DAL.ChannelOptions.GetOptionData(db, conn, tran, "Warehouse", warehouseId, "Ware_PmMode");
+                    string warePmMode = new GenericBusiness().GetWarehouseOptions(warehouseId, "Ware_PmMode");
                     // Only the option values "1" and "2" save packaging stock. "1" always saves
                     // it; "2" saves it only when the warehouse has packaging detail rows. Any
                     // other value, including empty, leaves only the plain history saved by
@@ -1991,7 +1991,7 @@ namespace LorsaTix
         {
             string tmpTableName = DatabaseService.NewTempTableName();
             StringBuilder sbSql = new StringBuilder();
-            int maxSizeCount = Torvoza.Fgs.DAL.Generic.GetMaxSizeCount();
+            int maxSizeCount = new GenericBusiness().GetMaxSizeCount();
             string sizeColumn = "";
             string sizeSumColumn = "";
             // Builds the size column lists from the configured size count. With a count of 3 these
@@ -2150,7 +2150,7 @@ namespace LorsaTix
 
                 tran = da.Connection.BeginTransaction();
                 isTrans = true;
-                Torvoza.Fgs.DAL.PostBillBusiness.WriteStock(da, tran, dataTable, nMaxSizeCount, 2, customerId, true);
+                PostBillBusiness.WriteStock(da, tran, dataTable, nMaxSizeCount, 2, customerId, true);
                 tran.Commit();
                 new GenericBusiness().WriteLog("服务端", string.Empty, "店铺结存", "更新当前库存", date, customerId,
                     "智能分公司", string.Empty, string.Empty, string.Empty);
@@ -2890,7 +2890,7 @@ namespace LorsaTix
                 string tmpTablePrice = string.Empty;
                 if (showRetailPrice)
                 {
-                    if (Generic.IsExistObject("p_GetCustomerGoodsRetailPrice", "IsProcedure"))
+                    if (new GenericBusiness().IsExistObject("p_GetCustomerGoodsRetailPrice", "IsProcedure"))
                     {
                         string viewTemp = "##" + System.Guid.NewGuid().ToString("N");
                         IDataParameter[] paramArray = new IDataParameter[5];
@@ -3016,7 +3016,7 @@ namespace LorsaTix
                     , showGroupStock ? "" : customer_ID ?? ""
                     , (existsAllGoods && (!isCustomerGoods || existsAllBrand)) || (!existsAllGoods && likeGoodsNo) ? resultTableGoods : ""
                     , !existsAllGoods && !likeGoodsNo && !string.IsNullOrEmpty(goods_No) ? goods_No : ""
-                    , DateTime.MinValue, Torvoza.Common.Dal.Commons.GetServerDate());  //创建临时实时库存表,调用存储过程
+                    , DateTime.MinValue, new GenericBusiness().GetServerDate());  //创建临时实时库存表,调用存储过程
                 
                 sqlCommand.Clear();
                 sqlCommand.AppendLine(@"SELECT g.Size_Class,a.Customer_ID,a.Goods_No,a.ColorID,a.Long,");

@@ -544,7 +544,7 @@ namespace LorsaTix
                 sql.AppendLine("AND (EXISTS(SELECT 1 FROM TokenCoilCust WHERE TokenCoilID=TokenCoil.TokenCoilID AND Customer_ID=@Customer_ID)");
                 sql.AppendLine(" OR NOT EXISTS(SELECT 1 FROM TokenCoilCust WHERE TokenCoilID=TokenCoil.TokenCoilID) )");
 
-                if (Generic.ExistColumn("TokenCoil", "TokenCoilUseID") && Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID"))
+                if (GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") && GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID"))
                 {
                     sql.AppendLine("AND (EXISTS(SELECT 1 FROM TokenCoilCust WHERE TokenCoilUseID=TokenCoil.TokenCoilUseID AND Customer_ID=@Customer_ID)");
                     sql.AppendLine(" OR NOT EXISTS(SELECT 1 FROM TokenCoilCust WHERE TokenCoilUseID=TokenCoil.TokenCoilUseID) )");
@@ -1335,7 +1335,7 @@ namespace LorsaTix
             string sendCardCust = dsTokenCoil.Tables["TokenCoil"].Rows[0]["SendCardCust"].ToString();
             bool isExistsTokenCoilCust = dsTokenCoil.Tables.Contains("TokenCoilCust");
             bool isExistsCustomerVip = dsTokenCoil.Tables.Contains("CustomerVip");
-            bool isExistColumnTokenCoilUseID = Generic.ExistColumn("TokenCoil", "TokenCoilUseID") && Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID");
+            bool isExistColumnTokenCoilUseID = GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") && GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID");
 
             string tokenCoilTable = string.Empty;
             string tokenCoilCustTable = string.Empty;
@@ -1635,7 +1635,7 @@ namespace LorsaTix
                 DataAccess.CommandStruct CS = new DataAccess.CommandStruct();
 
                 sbSql.Clear();
-                if ( Generic.ExistColumn("TokenCoil", "TokenCoilUseID") && Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID"))
+                if ( GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") && GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID"))
                 {
                     sbSql.AppendLine("DELETE TokenCoilCust ");
                     sbSql.AppendLine("WHERE TokenCoilUseID = (SELECT TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = @TokenCoilID)");
@@ -1714,7 +1714,7 @@ namespace LorsaTix
                 sbSql.AppendLine("FROM TokenCoilCust b");
                 sbSql.AppendLine("     INNER JOIN Customer ct ON ct.Customer_ID = b.Customer_ID");
                 sbSql.AppendLine("WHERE b.TokenCoilID = @TokenCoilID ");
-                if (Generic.ExistColumn("TokenCoil", "TokenCoilUseID") && Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID"))
+                if (GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") && GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID"))
                     sbSql.AppendLine("OR B.TokenCoilUseID = (SELECT TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = @TokenCoilID)");
 
                 CS.CommandText = sbSql.ToString();
@@ -1835,7 +1835,7 @@ namespace LorsaTix
                 sbSql.AppendLine("FROM TokenCoilCust b");
                 sbSql.AppendLine("     INNER JOIN Customer ct ON ct.Customer_ID = b.Customer_ID");
                 sbSql.AppendLine("WHERE b.TokenCoilID = @TokenCoilID ");
-                if (Generic.ExistColumn("TokenCoil", "TokenCoilUseID") && Generic.ExistColumn("TokenCoilCust", "TokenCoilUseID"))
+                if (GenericBusiness.IsExistsTableColumn("TokenCoil", "TokenCoilUseID") && GenericBusiness.IsExistsTableColumn("TokenCoilCust", "TokenCoilUseID"))
                     sbSql.AppendLine("OR B.TokenCoilUseID = (SELECT TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = @TokenCoilID)");
                 CS.CommandText = sbSql.ToString();
 
@@ -1961,7 +1961,7 @@ namespace LorsaTix
         private static string SaveTokenCoil(Database db, DbConnection conn, DbTransaction tran, DataTable dtTokenCoil, string tbTokenCoil, string tbTokenCoilCust)
         {
             StringBuilder sbSql = new StringBuilder();
-            bool isExistsCouponSource = Generic.ExistColumn("TokenCoil", "CouponSource") && dtTokenCoil.Columns.Contains("CouponSource");
+            bool isExistsCouponSource = GenericBusiness.IsExistsTableColumn("TokenCoil", "CouponSource") && dtTokenCoil.Columns.Contains("CouponSource");
 
             sbSql.AppendLine("SELECT TokenCoilID FROM TokenCoil WHERE Manual_ID IN (SELECT Manual_ID FROM [" + tbTokenCoil + "])");
             DbCommand command = db.GetSqlStringCommand(sbSql.ToString());
@@ -2072,7 +2072,7 @@ namespace LorsaTix
         private static string SaveDiscountTicket(Database db, DbConnection conn, DbTransaction tran, DataTable dtTokenCoil, string tbTokenCoil, string tbTokenCoilCust)
         {
             StringBuilder sbSql = new StringBuilder();
-            bool isExistsCouponSource = Generic.ExistColumn("DiscountTicket", "CouponSource") && dtTokenCoil.Columns.Contains("CouponSource");
+            bool isExistsCouponSource = GenericBusiness.IsExistsTableColumn("DiscountTicket", "CouponSource") && dtTokenCoil.Columns.Contains("CouponSource");
             bool isExistsGoodsQuantity = dtTokenCoil.Columns.Contains("GoodsQuantity");
             sbSql.AppendLine("SELECT DiscountTicketID FROM DiscountTicket WHERE Manual_ID IN (SELECT Manual_ID FROM [" + tbTokenCoil + "])");
             DbCommand command = db.GetSqlStringCommand(sbSql.ToString());
@@ -2349,7 +2349,7 @@ namespace LorsaTix
         private static string SaveTokenCoilList(Database db, DbConnection conn, DbTransaction tran, DataTable dtTokenCoil, string tbTokenCoil, string tbTokenCoilCust)
         {
             StringBuilder sbSql = new StringBuilder();
-            bool isExistsCouponSource = Generic.ExistColumn("TokenCoil", "CouponSource") && dtTokenCoil.Columns.Contains("CouponSource");
+            bool isExistsCouponSource = GenericBusiness.IsExistsTableColumn("TokenCoil", "CouponSource") && dtTokenCoil.Columns.Contains("CouponSource");
             string saveTempTable = DatabaseService.NewTempTableName();
 
             #region 清理重复单据

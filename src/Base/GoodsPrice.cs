@@ -5,6 +5,7 @@ using LorsaTix;
 
 using Torvoza.Common.Bll;
 using Torvoza.Common.Dal;
+using LorsaTix.SPromoEx;
 
 namespace LorsaTix.Base
 {

@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 
 using Torvoza.Common.Bll;
 using Torvoza.Common.Dal;
+using LorsaTix.SPromoEx;
 
 namespace LorsaTix.Base
 {

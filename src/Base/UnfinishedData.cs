@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
+using LorsaTix.SPromoEx;
 
 namespace LorsaTix.Base
 {

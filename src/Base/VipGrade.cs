@@ -1,5 +1,6 @@
 using System.Data.SqlClient;
 using System.Security.Cryptography;
+using LorsaTix.SPromoEx;
 
 namespace LorsaTix.Base
 {

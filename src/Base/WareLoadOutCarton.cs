@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Security.Cryptography;
 using Torvoza.Common.Bll;
 using Torvoza.Common.Dal;
+using LorsaTix.SPromoEx;
 
 
 namespace LorsaTix.Base

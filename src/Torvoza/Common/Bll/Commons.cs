@@ -1,0 +1,10 @@
+using System;
+using System.Data;
+
+namespace Torvoza.Common.Bll
+{
+    public static class Commons
+    {
+        public static DataSet GetTableData(string tableName, string fields, string condition) { throw new NotImplementedException(); }
+    }
+}
