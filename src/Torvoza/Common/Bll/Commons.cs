@@ -5,6 +5,6 @@ namespace Torvoza.Common.Bll
 {
     public static class Commons
     {
-        public static DataSet GetTableData(string tableName, string fields, string condition) { throw new NotImplementedException(); }
+        public static DataSet GetTableData(string tableName, string fields, string condition) { return Torvoza.Common.Dal.Commons.GetTableData(tableName, fields, condition); }
     }
 }
