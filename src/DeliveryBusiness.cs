@@ -442,7 +442,7 @@ namespace LorsaTix
             if (filter.FreightMode != null)
             {
                 if (!filter.FreightMode.Equals(""))
-                    result += " AND FreightCorp" + lk + SqlText(filter.FreightMode) + rk;
+                    result += " AND FreightMode" + lk + SqlText(filter.FreightMode) + rk;
             }
 
             if (filter.GoodsNo != null)

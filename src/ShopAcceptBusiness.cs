@@ -815,12 +815,10 @@ namespace LorsaTix
 			if(filter.EndInputDate > DateTime.MinValue)
 				sResult += " AND inputDate" + less + equal + quot + filter.EndInputDate.ToString("yyyy-MM-dd") + quot;
 
-			// This block is gated on MakerId but appends a userId LIKE on PostedUser. The
-			// following block repeats the MakerName clause.
 			if(filter.MakerId != null) 
 			{
 				if (!filter.MakerId.Equals(""))
-					sResult += " AND userId" + like + EscapeSql(filter.PostedUser) + like2;
+					sResult += " AND userId" + like + EscapeSql(filter.MakerId) + like2;
 			}
 
 			if(filter.MakerName != null) 
