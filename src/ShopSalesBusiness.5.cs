@@ -56,10 +56,9 @@ namespace LorsaTix
             tokenCoil.PaymentId = Common.ToString(row["PaymentId"]);
             tokenCoil.PaymentName = Common.ToString(row["PaymentName"]);
             // These columns are checked first because only some result shapes of the procedure
-            // carry them. When present, each one replaces PaymentName, and TokenCoilType wins over
-            // vip.
-            if (dt.Columns.Contains("vip")) tokenCoil.PaymentName = Common.ToString(row["vip"]);
-            if (dt.Columns.Contains("TokenCoilType")) tokenCoil.PaymentName = Common.ToString(row["TokenCoilType"]);
+            // carry them.
+            if (dt.Columns.Contains("vip")) tokenCoil.Vip = Common.ToString(row["vip"]);
+            if (dt.Columns.Contains("TokenCoilType")) tokenCoil.TokenCoilType = Common.ToString(row["TokenCoilType"]);
 
             
             return tokenCoil;
