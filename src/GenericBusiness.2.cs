@@ -249,15 +249,14 @@ namespace LorsaTix
         public BillSummary[] GetShopBillSummary(
             BusinessModule businessModule, PostState postState, string customerId, object date)
         {
-            // BusinessModule.All maps to the same bill type as ShopAccept1, so asking for all
-            // modules returns receiving bills only. Any module not listed leaves the value at -1
-            // and is still sent to the procedure.
+            // BusinessModule.All is sent as bill type 0, as PostState.All is sent as 0 below. Any
+            // module not listed leaves the value at -1 and is still sent to the procedure.
             int iBillType = -1;
             switch (businessModule)
             {
                 //单据类型:全部
                 case BusinessModule.All:
-                    iBillType = 1;
+                    iBillType = 0;
                     break;
                 //单据类型:配货单据
                 case BusinessModule.ShopAccept1:

@@ -374,8 +374,8 @@ namespace LorsaTix
             dParams[1] = dataAccess.AddParameter("@p2", DataAccess.DataType.String);
             dParams[1].Value = Options ?? "";
             DataAccess.CommandStruct comSt = new DataAccess.CommandStruct();
-            // Customer options are matched on ChannelID, while warehouse options below are matched
-            // on Channel. The two kinds are told apart by OptionType.
+            // Customer and warehouse options are both matched on ChannelID and told apart by
+            // OptionType.
             comSt.CommandText = @"SELECT ISNULL(Data,'') FROM ChannelOptions WHERE OptionType = 'Customer' AND ChannelID = @p1 AND [Name]=@p2";
             comSt.CommandType = CommandType.Text;
             comSt.Parameters = dParams;
@@ -399,9 +399,7 @@ namespace LorsaTix
             dParams[1] = dataAccess.AddParameter("@p2", DataAccess.DataType.String);
             dParams[1].Value = Options ?? "";
             DataAccess.CommandStruct comSt = new DataAccess.CommandStruct();
-            // Warehouse rows are found by the Channel column, not ChannelID, with OptionType
-            // 'Warehouse'.
-            comSt.CommandText = @"SELECT ISNULL(Data,'') FROM ChannelOptions WHERE OptionType = 'Warehouse' AND Channel = @p1 AND [Name]=@p2";
+            comSt.CommandText = @"SELECT ISNULL(Data,'') FROM ChannelOptions WHERE OptionType = 'Warehouse' AND ChannelID = @p1 AND [Name]=@p2";
             comSt.CommandType = CommandType.Text;
             comSt.Parameters = dParams;
             DataTable dt = dataAccess.ExecuteQueryDataTable(comSt);
