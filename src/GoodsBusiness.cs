@@ -2082,9 +2082,6 @@ namespace LorsaTix
         /// <returns>是否存在该货品VIP折扣</returns>
         private bool Vip_GetGoodsAbate(Dorvitec.DB.DataAccess dataAccess, string vipGrade, string goods_no, ref decimal gdiscount)
         {
-            // gdiscount is zeroed first, so a miss leaves the caller's discount at 0. The caller
-            // ignores it in that case because the method returns false.
-            gdiscount = 0;
             StringBuilder strSql = new StringBuilder();
             strSql.AppendLine("SELECT TOP 1 Discount FROM VipGoodsDiscount");
             strSql.AppendLine("WHERE Goods_No=@Goods_No AND (ISNULL(VipGrade,'')='' OR VipGrade=@VipGrade)");

@@ -166,7 +166,7 @@ namespace LorsaTix
         {
             // Existence is checked against database object metadata, using "IsProcedure" as the
             // kind.
-            return new GenericBusiness().IsExistObject("p_GetVipDiscount", "IsProcedure");
+            return new GenericBusiness().IsExistObject("p_GetVipAmount", "IsProcedure");
         }
 
         /// <summary>
