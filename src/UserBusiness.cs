@@ -829,9 +829,7 @@ namespace LorsaTix
 
             StringBuilder strSql = new StringBuilder();
             strSql.AppendLine("SELECT DISTINCT r.* FROM [Right] r");
-            // A RightCust row with Customer_Id '全部' satisfies the OR on its own and is not tied to
-            // r.UserNo. DISTINCT removes the duplicate users this produces.
-            strSql.AppendLine("INNER JOIN RightCust rc ON (rc.Customer_ID=@CustomerId AND r.UserNo=rc.UserNo) OR rc.Customer_Id='全部'");
+            strSql.AppendLine("INNER JOIN RightCust rc ON r.UserNo=rc.UserNo AND (rc.Customer_ID=@CustomerId OR rc.Customer_Id='全部')");
             strSql.AppendLine("SELECT DISTINCT ra.* FROM RightAdd ra");
             strSql.AppendLine("INNER JOIN RightCust rc ON ra.UserNo=rc.UserNo INNER JOIN Customer ct ON (rc.Customer_ID=@CustomerId AND rc.Customer_Id=ct.Customer_ID) OR rc.Customer_Id='全部'");
             strSql.AppendLine("SELECT DISTINCT rc.UserNo,ct.Customer_Id FROM RightCust rc INNER JOIN Customer ct ON (rc.Customer_ID=@CustomerId AND rc.Customer_Id=ct.Customer_ID) OR rc.Customer_Id='全部'");
@@ -844,7 +842,7 @@ namespace LorsaTix
             if (isExistTable) //另外支持自定义编辑权限
             {
                 strSql.AppendLine("SELECT DISTINCT rc.UserNo,ct.Customer_Id FROM RightCustEdit rc INNER JOIN Customer ct ON rc.Customer_Id=ct.Customer_ID OR rc.Customer_Id='全部'");
-                strSql.AppendLine("WHERE rc.UserNo=@UserNo");
+                strSql.AppendLine("WHERE rc.Customer_Id=@CustomerId OR rc.Customer_Id='全部'");
             }
 
             DataAccess dao = new DataAccess();
