@@ -522,7 +522,7 @@ namespace LorsaTix
                 sbSql.AppendLine("UPDATE a SET Status = -10");
                 sbSql.AppendFormat("FROM [{0}] a \n", strTableName);
                 sbSql.AppendFormat("WHERE EXISTS (SELECT 1 FROM {0} T WHERE A.GoodsID =T.Goods_No AND A.ColorID = T.ColorID AND A.GoodsLong = T.Long AND A.GoodsSize = T.Size)\n", strTableLong);
-                sbSql.AppendLine(" AND A.LabelNo IS NULL OR A.LabelNo = '' ");
+                sbSql.AppendLine(" AND (A.LabelNo IS NULL OR A.LabelNo = '') ");
                 da.ExecuteNonQuery(sbSql.ToString());
                 #endregion
 
