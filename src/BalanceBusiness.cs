@@ -217,7 +217,7 @@ namespace LorsaTix
             paras7[0] = dataAccess.AddParameter("@billState", DataAccess.DataType.int_type);
             paras7[0].Value = billState;
             paras7[1] = dataAccess.AddParameter("@type", DataAccess.DataType.int_type);
-            paras7[1].Value = 2;
+            paras7[1].Value = balance.Type;
             paras7[2] = dataAccess.AddParameter("@tmpGeneric", DataAccess.DataType.varchar_type);
             paras7[2].Value = tmpBalanceTableName;
             paras7[3] = dataAccess.AddParameter("@tmpTable2", DataAccess.DataType.varchar_type);
@@ -403,7 +403,7 @@ namespace LorsaTix
                     if (cus_ID_Str.Length > 0)
                     {
                         cus_ID_Str = cus_ID_Str.Remove(0, 1);
-                        strFilter += " AND a.CustomerID IN (" + cus_ID_Str + ")";
+                        strFilter += " AND a.Customer_Id IN (" + cus_ID_Str + ")";
                     }
                     else
                     {
