@@ -606,7 +606,7 @@ namespace LorsaTix
             parms[0] = dataAccess.AddParameter("@UserNo", DataAccess.DataType.dtString);
             parms[0].Value = userNo;
             parms[1] = dataAccess.AddParameter("@filter", DataAccess.DataType.dtString);
-            parms[1].Value = ParseFilter(filter);
+            parms[1].Value = userVip ? ParseFilter(filter) : ParseFilter2(filter);
             DataAccess.CommandStruct command = new DataAccess.CommandStruct();
             command.CommandText = "pn_GetCustomerVipList";
             command.CommandType = System.Data.CommandType.StoredProcedure;
