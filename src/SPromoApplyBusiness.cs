@@ -85,7 +85,7 @@ namespace LorsaTix
 
                 // 获取 DataSet 数据
                 DataTable dt = ds.Tables[0];
-                if (isModify)
+                if (!isModify)
                 {
                     customerID = dt.Rows[0]["Customer_ID"].ToString();
                 }

@@ -47,7 +47,7 @@ namespace LorsaTix
             IDataParameter[] idpc = {
                 dal.AddParameter("@tmpTable",DataAccess.DataType.VarChar)
 			};
-            idpc[0].Value = tmpGoodsDetailTable;
+            idpc[0].Value = tmpGoodsTable;
             DataAccess.CommandStruct csc = new DataAccess.CommandStruct();
             csc.CommandText = "pn_CreateDetailTable2";
             csc.Parameters = idpc;
@@ -57,7 +57,7 @@ namespace LorsaTix
             IDataParameter[] idpc2 = {
 				dal.AddParameter("@tmpTable",DataAccess.DataType.VarChar)
 			};
-            idpc2[0].Value = tmpGoodsTable;
+            idpc2[0].Value = tmpGoodsDetailTable;
             DataAccess.CommandStruct csc2 = new DataAccess.CommandStruct();
             csc2.CommandText = "pn_CreateDetailTable3";
             csc2.Parameters = idpc2;
