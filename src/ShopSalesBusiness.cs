@@ -111,8 +111,6 @@ namespace LorsaTix
             // table.
             bool isSelfCustomer = customer.IsSelfCustomer(shopSales.CustomerId);                //是否为自营
 
-            // This flag is only set properly later from the goods rows. It is still false when it
-            // is first read inside the VIP branch.
             bool hasReturn = false;         //存在退货时为true
             // Starts as true and stays true only while every detail status contains "退". An empty
             // detail list leaves it true, but that list is rejected later anyway.
@@ -358,17 +356,15 @@ namespace LorsaTix
                 // transaction both depend on that.
                 dataAccess.ManualConnection = true;
 
+                // Only rows whose status is exactly "退货" count as a return here, unlike the
+                // Contains checks in the loop above.
+                hasReturn = dtDetail.Select("Status='退货'").Length >= 1;
                 if (CustomerIsVip)
                 {
-                    // hasReturn is still false at this point, so this always takes the sum of the
-                    // row Integral values.
                     if (hasReturn && !string.IsNullOrEmpty(shopSales.PaymentWay1)) shopSales.IntegralAmount = 0;
                     else shopSales.IntegralAmount = Common.ToDecimal(dtDetail.Compute("SUM(Integral)", ""));
                     mustIntegralAmount = Common.ToDecimal(dtDetail.Compute("SUM(DiscountAmount)", ""));
                 }
-                // Only rows whose status is exactly "退货" count as a return here, unlike the
-                // Contains checks in the loop above.
-                hasReturn = dtDetail.Select("Status='退货'").Length >= 1;
 
                 // The helper may return a different table name, so the returned value replaces the
                 // GUID name and is the one used from here on.
