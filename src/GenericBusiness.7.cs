@@ -38,17 +38,17 @@ namespace LorsaTix
                 if (!barcodeFormat.Equals("0") && !barcodeFormat.Equals("")
                     && !barcodeLength.Equals("0") && !barcodeLength.Equals(""))
                 {
-                    // Under the option rule BarcodeEndNum is used as a length passed to Substring,
-                    // not an end index, and it is capped at the barcode length.
+                    // Under the option rule BarcodeEndNum is an end position, capped at the barcode
+                    // length.
                     int intEnd=ConvertService.ConvertToInt(barcodeLength);
                     if(intEnd>barcode.Length)
                     {
                         intEnd=barcode.Length;
                     }
-                    // Start is 1-based. For example, start 3 and end 5 on "ABCDEFGHIJ" returns
-                    // "CDEFG". A start above 1 combined with a capped length can run past the end
-                    // and throw.
-                    return barcode.Substring(ConvertService.ConvertToInt(barcodeFormat) - 1, intEnd);
+                    // Start and end are 1-based inclusive positions. For example, start 3 and end 5
+                    // on "ABCDEFGHIJ" returns "CDE". A start more than one past the end throws.
+                    int start = ConvertService.ConvertToInt(barcodeFormat);
+                    return barcode.Substring(start - 1, intEnd - start + 1);
                 }
             }
             else
