@@ -697,11 +697,8 @@ namespace LorsaTix
                     sbSql.AppendFormat("INNER JOIN vGoodsSize VGZ ON VGZ.Goods_No = A.货号 AND VGZ.FieldName = 'S{0}' \n", sizeIdx);
                     sbSql.AppendLine("LEFT JOIN Goods b ON a.货号=b.Goods_No");
                     sbSql.AppendLine("WHERE 1=1");
-                    // AND binds tighter than OR, so the WHERE here reads as (1=1 AND stock<>0) OR
-                    // transit<>0 OR sold<>0 OR (ordered<>0 AND 0<>0)... Changing the grouping
-                    // changes which size rows are kept.
-                    sbSql.AppendFormat("AND ISNULL(A.店铺库存$S{0},0)<>0 OR ISNULL(A.店铺在途库存$S{0},0)<>0 OR ISNULL(A.时间段零售数$S{0},0)<>0 \n", sizeIdx);
-                    sbSql.AppendFormat("AND ISNULL(A.订数$S{0},0)<>0     OR ISNULL(A.仓库可用库存$S{0},0)<>0", sizeIdx);
+                    sbSql.AppendFormat("AND (ISNULL(A.店铺库存$S{0},0)<>0 OR ISNULL(A.店铺在途库存$S{0},0)<>0 OR ISNULL(A.时间段零售数$S{0},0)<>0 \n", sizeIdx);
+                    sbSql.AppendFormat("OR ISNULL(A.订数$S{0},0)<>0     OR ISNULL(A.仓库可用库存$S{0},0)<>0)", sizeIdx);
                     da.ExecuteNonQuery(sbSql.ToString());
                 }
 
