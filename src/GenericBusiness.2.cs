@@ -527,8 +527,7 @@ namespace LorsaTix
                     ret[i].BillId = dt.Rows[i]["billId"].ToString();
                     ret[i].BillType = dt.Rows[i]["billType"].ToString();
                     ret[i].DeliveryAbbrev = dt.Rows[i]["deliveryAbbrev"].ToString();
-                    // DeliveryId is filled from the deliveryItem column.
-                    ret[i].DeliveryId = dt.Rows[i]["deliveryItem"].ToString();
+                    ret[i].DeliveryId = dt.Rows[i]["deliveryId"].ToString();
                     ret[i].ManualId = dt.Rows[i]["manualId"].ToString();
                     #endregion
                 }
