@@ -45,6 +45,51 @@ namespace LorsaTix
                      deliveryId + ")。");
 
             System.Data.DataTable dt = da.ExecuteQueryDataTable(pro);
+            if (dt.Rows.Count > 0)
+            {
+                delivery = new Delivery();
+                delivery.DeliveryId = dt.Rows[0]["deliveryId"].ToString();
+
+                if (dt.Rows[0]["deliveryDate"] != System.DBNull.Value)
+                {
+                    DateTime p = delivery.DeliveryDate;
+                    DateTime.TryParse(dt.Rows[0]["DeliveryDate"].ToString(), out p);
+                    delivery.DeliveryDate = p;
+                }
+
+                delivery.CustomerId = dt.Rows[0]["customerId"].ToString();
+                delivery.CustomerAbbrev = dt.Rows[0]["customerAbbrev"].ToString();
+                delivery.WarehouseId2 = dt.Rows[0]["warehouseId2"].ToString();
+                delivery.WarehouseName2 = dt.Rows[0]["warehouseName2"].ToString();
+                delivery.WarehouseId = dt.Rows[0]["warehouseId"].ToString();
+                delivery.WarehouseName = dt.Rows[0]["warehouseName"].ToString();
+                delivery.SortingId = dt.Rows[0]["sortingId"].ToString();
+                delivery.OrderId = dt.Rows[0]["orderId"].ToString();
+                delivery.CartonId = dt.Rows[0]["cartonId"].ToString();
+                delivery.UserId = dt.Rows[0]["userId"].ToString();
+                delivery.Remark = dt.Rows[0]["remark"].ToString();
+                delivery.Posted = (dt.Rows[0]["posted"] != System.DBNull.Value && bool.Parse(dt.Rows[0]["posted"].ToString()));
+
+                if (dt.Rows[0]["postedDate"] != System.DBNull.Value)
+                {
+                    DateTime p = delivery.PostedDate;
+                    DateTime.TryParse(dt.Rows[0]["PostedDate"].ToString(), out p);
+                    delivery.PostedDate = p;
+                }
+
+                delivery.PostedUser = dt.Rows[0]["postedUser"].ToString();
+
+                if (dt.Rows[0]["inputDate"] != System.DBNull.Value)
+                {
+                    DateTime p = delivery.InputDate;
+                    DateTime.TryParse(dt.Rows[0]["InputDate"].ToString(), out p);
+                    delivery.InputDate = p;
+                }
+
+                delivery.ManualId = dt.Rows[0]["manualId"].ToString();
+                delivery.UserName = dt.Rows[0]["userName"].ToString();
+                delivery.PostedUserName = dt.Rows[0]["postedUserName"].ToString();
+            }
 
             if (Dorvitec.Io.GlobalResource.IoLogBusinessMethod)
                 Dorvitec.Io.IoLog.WriteLog(Dorvitec.Io.GlobalResource.IoLogFile,
