@@ -175,8 +175,7 @@ namespace LorsaTix
             sb.AppendLine();
             DbCommand command = db.GetSqlStringCommand(sb.ToString());
             db.AddInParameter(command, "BillID", DbType.AnsiString, billID);
-            // PostedDate is set to today's date, not to the postedDate argument.
-            db.AddInParameter(command, "PostedDate", DbType.AnsiString, DateTime.Today.Date);
+            db.AddInParameter(command, "PostedDate", DbType.AnsiString, postedDate.Date);
             db.AddInParameter(command, "PostUser", DbType.AnsiString, postUser);
             db.AddInParameter(command, "PostedTime", DbType.AnsiString, DateTime.Now);
             command.Connection = trans.Connection;
@@ -276,8 +275,7 @@ namespace LorsaTix
             csPosted.Parameters[0] = dataAccess.AddParameter("@BillID", DataAccess.DataType.String);
             csPosted.Parameters[0].Value = billID;
             csPosted.Parameters[1] = dataAccess.AddParameter("@PostedDate", DataAccess.DataType.DateTime);
-            // The date parameter is set to today, not to postedDate.
-            csPosted.Parameters[1].Value = DateTime.Today.Date;
+            csPosted.Parameters[1].Value = postedDate.Date;
             csPosted.Parameters[2] = dataAccess.AddParameter("@PostUser", DataAccess.DataType.String);
             csPosted.Parameters[2].Value = postUser;
             csPosted.Parameters[3] = dataAccess.AddParameter("@PostedTime", DataAccess.DataType.DateTime);
@@ -403,7 +401,7 @@ namespace LorsaTix
                 cs.Parameters[0] = dataAccess.AddParameter("@BillID", DataAccess.DataType.String);
                 cs.Parameters[0].Value = billID;
                 cs.Parameters[1] = dataAccess.AddParameter("@PostedDate", DataAccess.DataType.DateTime);
-                // Unlike Post, this uses the caller's postedDate, with the time of day removed.
+                // This uses the caller's postedDate, with the time of day removed.
                 cs.Parameters[1].Value = postedDate.Date;
                 cs.Parameters[2] = dataAccess.AddParameter("@PostUser", DataAccess.DataType.String);
                 cs.Parameters[2].Value = postUser;
