@@ -52,11 +52,15 @@ namespace LorsaTix.Tests
         public void ManualConnectionRunsOnTheCallersConnection()
         {
             DataAccess da = new DataAccess();
+            // A connection of its own would fail on this string before reaching any server.
+            da.ConnectionString = "not a connection string";
+            Assert.Throws<ArgumentException>(() => da.ExecuteNonQuery("SELECT 1"));
+
+            SqlConnection callers = new SqlConnection("Data Source=127.0.0.1,1433;Connect Timeout=2");
             da.ManualConnection = true;
-            da.Connection = new SqlConnection("Data Source=127.0.0.1,1433");
-            // The caller has not opened its connection: the call uses it as it is instead of opening one.
-            Assert.Throws<InvalidOperationException>(() => da.ExecuteNonQuery("SELECT 1"));
-            Assert.Equal(ConnectionState.Closed, da.Connection.State);
+            da.Connection = callers;
+            Assert.Throws<SqlException>(() => da.ExecuteNonQuery("SELECT 1"));
+            Assert.Same(callers, da.Connection);
         }
 
         [Fact]

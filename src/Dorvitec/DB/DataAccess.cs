@@ -12,7 +12,8 @@ namespace Dorvitec.DB
     /// The connection string is the caller's configuration entry &lt;connectionStrings&gt;/"LorsaTix";
     /// ConnectionString replaces it for one object.
     /// With ManualConnection false every call opens and closes a connection of its own; with it true
-    /// every call runs on Connection, which the caller opens, uses for its transactions and closes.
+    /// every call runs on Connection (opened on first use when the caller has not), which stays open for
+    /// the caller's transactions and temporary tables until the caller closes it.
     /// </summary>
     public class DataAccess
     {
@@ -196,7 +197,7 @@ namespace Dorvitec.DB
         public void ExecuteTran(ArrayList commands)
         {
             bool own = !ManualConnection;
-            if (own) Open();
+            Open();
             IDbTransaction transaction = connection.BeginTransaction();
             try
             {
@@ -232,7 +233,7 @@ namespace Dorvitec.DB
         {
             if (string.IsNullOrEmpty(tableName)) tableName = "##" + Guid.NewGuid().ToString("N");
             bool own = !ManualConnection;
-            if (own) Open();
+            Open();
             try
             {
                 NewCommand(CreateTableSql(tableName, table), connection, transaction).ExecuteNonQuery();
@@ -309,7 +310,7 @@ namespace Dorvitec.DB
         private T Run<T>(CommandStruct command, Work<T> work)
         {
             bool own = !ManualConnection;
-            if (own) Open();
+            Open();
             IDbCommand cmd = NewCommand(command, connection, null);
             try
             {
