@@ -1288,7 +1288,7 @@ namespace LorsaTix
                     #endregion
                     //*****************************************************************************
 
-                    Torvoza.Fgs.DAL.ShopReceive.Post(_ShopTinID, postedUser);
+                    new ShopAcceptBusiness().PostedShopAccept(_ShopTinID, postedUser, true, da, trans);
                 }
 
                 if (BDeliveryCopyToPuReceipt)
@@ -1361,7 +1361,7 @@ namespace LorsaTix
                     #endregion
                     //*****************************************************************************
 
-                    Torvoza.Fgs.DAL.PuReceipt.Post(_PuReceiptID, postedUser, Torvoza.Fgs.DAL.PuReceipt.PuReceiptBillType.Pureceipt2);
+                    PostBillBusiness.Post(da, trans, _PuReceiptID, "Warehouse_No", "Pureceipt", "PureceiptGoods", "PureceiptDetail", "PureceiptID", "PureceiptGoodsID", postedUser, DateTime.Today, 1, 1, true, true, "智能分公司", "仓库调入");
                 }
 
 

@@ -992,7 +992,7 @@ namespace LorsaTix
                             TransactionDB.NewCommand(CS, TransactionDB.Connection, tran).ExecuteNonQuery();
                             tran.Commit();
 
-                            Torvoza.Fgs.DAL.PuReceipt.Post(billId1, postedUser, Torvoza.Fgs.DAL.PuReceipt.PuReceiptBillType.店铺退货);
+                            new PureceiptBusiness().PostedPureceipt(billId1, postedUser, true);
                         }
 
                         catch (Exception ex)
