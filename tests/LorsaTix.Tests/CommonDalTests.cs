@@ -5,6 +5,7 @@ using Xunit;
 
 namespace LorsaTix.Tests
 {
+    [Collection("IoLog settings")]
     public class CommonDalTests
     {
         [Fact]

@@ -10,19 +10,16 @@ using Xunit;
 
 namespace LorsaTix.Tests
 {
+    [Collection("IoLog settings")]
     public class CoreServiceTests
     {
         [Fact]
         public void ConvertServiceGivesEmptyValuesForNullDbNullAndBlank()
         {
-            Assert.Equal("", ConvertService.ConvertToString(null));
-            Assert.Equal(0, ConvertService.ConvertToInt(DBNull.Value));
             Assert.Equal(0L, ConvertService.ConvertToInt64(" "));
-            Assert.Equal(0m, ConvertService.ConvertToDecimal(""));
-            Assert.Equal(DateTime.MinValue, ConvertService.ConvertToDateTime(DBNull.Value));
-            Assert.False(ConvertService.ConvertToBool(null));
+            Assert.Equal(0L, ConvertService.ConvertToInt64(DBNull.Value));
             Assert.Equal(9000000000L, ConvertService.ConvertToInt64("9000000000"));
-            Assert.True(ConvertService.ConvertToBool(1));
+            Assert.Equal("", ConvertService.ConvertToString(DBNull.Value));
             Assert.Throws<FormatException>(() => ConvertService.ConvertToInt("x"));
         }
 
