@@ -1,9 +1,7 @@
 using System;
 using System.Data;
-using System.Data.Common;
 using System.Text;
 using Dorvitec.DB;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace Torvoza.Fgs.DAL
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using System.Data.Common;
 using Dorvitec.DB;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace Torvoza.Fgs.DAL
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Text;
 using Dorvitec.DB;
 using LorsaTix;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace Torvoza.Fgs.DAL
 {
