@@ -563,10 +563,11 @@ namespace LorsaTix
                     {
                         strSql.Length = 0;
                         strSql.AppendLine("INSERT INTO CheckAppPay(CheckID,erp_secure_key,order_amount,payment_amount,coupon_money,integral_money,random_money,payment_time,payment_mode,integral,payment_status,card_no,mobile_no,payment_sn,prepaid_value,prepaid_attachedvalue,is_market,presale_order_no)");
-                        strSql.AppendLine("Select CheckID,erp_secure_key,order_amount,payment_amount,coupon_money,integral_money,random_money,payment_time,payment_mode,integral,payment_status,card_no,mobile_no,payment_sn,prepaid_value,prepaid_attachedvalue,is_market,presale_order_no");
+                        strSql.AppendLine("Select @CheckID,erp_secure_key,order_amount,payment_amount,coupon_money,integral_money,random_money,payment_time,payment_mode,integral,payment_status,card_no,mobile_no,payment_sn,prepaid_value,prepaid_attachedvalue,is_market,presale_order_no");
                         strSql.AppendLine(" FROM    " + appPayTmpTable);
                         DbCommand dbCommand3 = db.GetSqlStringCommand(strSql.ToString());
                         dbCommand3.Connection = connection;
+                        db.AddInParameter(dbCommand3, "CheckID", DbType.AnsiString, CheckOrderID);
                         dbCommand3.Transaction = dbTransaction;
                         dbCommand3.ExecuteNonQuery();
                     }
@@ -983,14 +984,15 @@ namespace LorsaTix
                 string filter2 = string.Empty;
                 string filter3 = string.Empty;
                 // Bills without goods rows are excluded by the inner join on CheckOrderGoods.
-                // PayAmount and DiffAmount start at 0 and are filled by a later update.
+                // PayAmount starts at 0 and DiffAmount at the discounted amount; a later update
+                // fills both for bills with payments.
                 string strSqlHead = @"SELECT a.CheckOrderID,a.CheckOrderDate,CAST(0 AS BIT) Finished,
                                     CASE WHEN ISNULL(a.OrderID,'')='' THEN 0 ELSE 1 END ToOrder,
 	                                a.Remark,a.Operator,r.UserName OperatorName,
 	                                a.VIP_Card,a.LinkmanName,a.LinkmanTel,a.Input_Date,
 	                                SUM(b.Quantity*b.DiscountPrice) DiscountAmount,
 	                                CAST(0 AS NUMERIC(18,2)) PayAmount,
-                                    CAST(0 AS NUMERIC(18,2)) DiffAmount,
+                                    CAST(ISNULL(SUM(b.Quantity*b.DiscountPrice),0) AS NUMERIC(18,2)) DiffAmount,
                                     a.Customer_ID,ct.Abbrev,a.Manual_ID,a.CheckOrderTime,
                                     a.Cancel,a.LinkmanAddress
                                 INTO [{0}]
