@@ -183,9 +183,9 @@ namespace LorsaTix
             cmdSql.Parameters[1] = obj.AddParameter("@Class", DataAccess.DataType.geString);
             cmdSql.Parameters[1].Value = posclass;
             cmdSql.Parameters[2] = obj.AddParameter("@BeginDate", DataAccess.DataType.geDateTime);
-            cmdSql.Parameters[2].Value = beginDate;
+            cmdSql.Parameters[2].Value = DateTime.MinValue < beginDate ? (object)beginDate : DBNull.Value;
             cmdSql.Parameters[3] = obj.AddParameter("@EndDate", DataAccess.DataType.geDateTime);
-            cmdSql.Parameters[3].Value = endDate;
+            cmdSql.Parameters[3].Value = DateTime.MinValue < endDate ? (object)endDate : DBNull.Value;
 
             return obj.ExecuteQueryDataTable(cmdSql);
         }
