@@ -1820,6 +1820,10 @@ namespace LorsaTix
             cmdText.AppendLine("SELECT IsExchange FROM CustomerVIP");
             cmdText.AppendLine("WHERE VIP = @VIP");
             DataAccess dataAccess = new DataAccess();
+            if (System.Configuration.ConfigurationManager.AppSettings.Get("UsingPtDatabase") == "true")
+            {
+                dataAccess.ConnectionString = Torvoza.Core.CommonService.GetPtConnectionString(Torvoza.Core.DatabaseService.GetConfigFileText());
+            }
 
             IDataParameter[] parms = new IDataParameter[1];
             parms[0] = dataAccess.AddParameter("@VIP", DataAccess.DataType.dtString);
