@@ -703,7 +703,7 @@ namespace LorsaTix
                     }
                     else
                     {
-                        strWhereSql.AppendFormat(" AND (CAST('1900-' + RIGHT(CONVERT(CHAR(10), BirthDate,121),5) AS DateTime) BETWEEN CAST('1900-{0}' AS DATETIME) AND CAST('1901-{1}' AS DATETIME)  OR CAST('1901-' + RIGHT(CONVERT(CHAR(10), BirthDate,121),5) AS DateTime) BETWEEN CAST('1900-{0}' AS DATETIME) AND CAST('1901-{1}' AS DATETIME) )\n", filterBirthDateBegin.ToString("MM-dd"), filterBirthDateEnd.ToString("MM-dd"));
+                        strWhereSql.AppendFormat(" AND (RIGHT(CONVERT(CHAR(8),a.BirthDate,112),4) >= '{0}' OR RIGHT(CONVERT(CHAR(8),a.BirthDate,112),4) <= '{1}')\n", filterBirthDateBegin.ToString("MMdd"), filterBirthDateEnd.ToString("MMdd"));
                     }
                 }
 
@@ -998,7 +998,15 @@ namespace LorsaTix
             comm.CommandText = strSelectSql.ToString() + strWhereSql.ToString() + strWhereChildrenSql.ToString();
             comm.Parameters = parms.ToArray();
             comm.CommandType = CommandType.Text;
-            return db.ExecuteQueryDataSet(comm);
+            try
+            {
+                return db.ExecuteQueryDataSet(comm);
+            }
+            finally
+            {
+                db.ManualConnection = false;
+                db.Close();
+            }
         }
 
         /// <summary>
@@ -1137,7 +1145,7 @@ namespace LorsaTix
                 }
                 else
                 {
-                    strSelectSql.AppendFormat(" AND (CAST('1900-' + RIGHT(CONVERT(CHAR(10), BirthDate,121),5) AS DateTime) BETWEEN CAST('1900-{0}' AS DATETIME) AND CAST('1901-{1}' AS DATETIME)  OR CAST('1901-' + RIGHT(CONVERT(CHAR(10), BirthDate,121),5) AS DateTime) BETWEEN CAST('1900-{0}' AS DATETIME) AND CAST('1901-{1}' AS DATETIME) )\n", filterBirthDateBegin.ToString("MM-dd"), filterBirthDateEnd.ToString("MM-dd"));
+                    strSelectSql.AppendFormat(" AND (RIGHT(CONVERT(CHAR(8),a.BirthDate,112),4) >= '{0}' OR RIGHT(CONVERT(CHAR(8),a.BirthDate,112),4) <= '{1}')\n", filterBirthDateBegin.ToString("MMdd"), filterBirthDateEnd.ToString("MMdd"));
                 }
             }
 
