@@ -88,9 +88,10 @@ namespace LorsaTix
         /// <returns></returns>
         public decimal GetDiscount(string discountTicketManual_ID, string customer_Id, DateTime date, DataTable dtGoods)
         {
+            DataAccess obj = null;
             try
             {
-                DataAccess obj = new DataAccess();
+                obj = new DataAccess();
                 // A manual connection keeps one session open, so the temporary goods table built
                 // next is still visible to the procedure.
                 obj.ManualConnection = true;
@@ -136,6 +137,14 @@ namespace LorsaTix
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
+            }
+            finally
+            {
+                // Closing the session also drops the temporary goods table.
+                if (obj != null && obj.Connection != null)
+                {
+                    obj.Connection.Close();
+                }
             }
         }
 
