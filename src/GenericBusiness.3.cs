@@ -144,7 +144,7 @@ namespace LorsaTix
             comstruct.CommandText = "INSERT INTO dictMode (mode) VALUES(@p1)";
             comstruct.CommandType = CommandType.Text;
             IDataParameter[] dataparams = new IDataParameter[1];
-            dataparams[0] = dataAccess.AddParameter("@p1", DataAccess.DataType.Int);
+            dataparams[0] = dataAccess.AddParameter("@p1", DataAccess.DataType.String);
             dataparams[0].Value = mode;
             comstruct.Parameters = dataparams;
             dataAccess.ExecuteNonQuery(comstruct);
@@ -166,7 +166,7 @@ namespace LorsaTix
             comstruct.CommandText = "SELECT COUNT(*) FROM dictMode WHERE mode=@p1";
             comstruct.CommandType = CommandType.Text;
             IDataParameter[] dataparams = new IDataParameter[1];
-            dataparams[0] = dataAccess.AddParameter("@p1", DataAccess.DataType.Int);
+            dataparams[0] = dataAccess.AddParameter("@p1", DataAccess.DataType.String);
             dataparams[0].Value = mode;
             comstruct.Parameters = dataparams;
             object obj = dataAccess.ExecuteScalar(comstruct);
