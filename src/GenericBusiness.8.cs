@@ -327,10 +327,10 @@ namespace LorsaTix
                         for (int i = 1; i <= maxSizeCount; i++)
                         {
                             sbSql.Length = 0;
-                            sbSql.AppendLine("UPDATE a SET a.StockQuantity=z.Quantity,a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
+                            sbSql.AppendLine("UPDATE a SET a.StockQuantity=ISNULL(z.Quantity,0),a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
                             sbSql.AppendFormat("FROM [{0}] a", strTableName);
                             sbSql.AppendLine();
-                            sbSql.AppendLine("INNER JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
+                            sbSql.AppendLine("LEFT JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
                             sbSql.AppendFormat(",SUM(cc.S{0}) Quantity", i);
                             sbSql.AppendLine();
                             sbSql.AppendLine("FROM Stock ca");
@@ -535,6 +535,8 @@ namespace LorsaTix
                 DataSet ds = da.ExecuteQueryDataSet(sbSql.ToString());
                 da.ExecuteNonQuery(string.Format("DROP TABLE [{0}]", strTableName));
                 da.ExecuteNonQuery(string.Format("DROP TABLE [{0}]", strTableNameBarcode_2));
+                da.ExecuteNonQuery(string.Format("DROP TABLE [{0}]", strTableNameBarcode));
+                da.ExecuteNonQuery(string.Format("DROP TABLE [{0}]", strTableNameIn));
 
                 #endregion
                 #endregion
