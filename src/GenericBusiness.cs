@@ -269,6 +269,7 @@ namespace LorsaTix
 
                 //对该字符在编码表已知的编码进行定位（该索引步骤最为关键）
                 int indexChar = str.IndexOf(ContentStr, 0);
+                if (indexChar < 0) { encrypt2 += ContentStr; continue; }
 
                 //以明文的对接符对加密的编码表进行编码校正
                 string KeyCode = CodeWord.Substring(KeyNumber, 1);
