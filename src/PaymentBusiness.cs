@@ -251,12 +251,12 @@ namespace LorsaTix
             if (filter.BeginPostedDate > DateTime.MinValue)
                 strWhere += " AND a.postedDate" + more + equels + juhao + filter.BeginPostedDate.ToString("yyyy-MM-dd") + juhao;
             if (filter.EndPostedDate > DateTime.MinValue)
-                strWhere += " AND a.postedDate" + less + equels + juhao + filter.EndPostedDate.ToString("yyyy-MM-dd") + juhao;
+                strWhere += " AND a.postedDate" + less + juhao + filter.EndPostedDate.AddDays(1).ToString("yyyy-MM-dd") + juhao;
 
             if (filter.BeginInputDate > DateTime.MinValue)
                 strWhere += " AND a.input_Date" + more + equels + juhao + filter.BeginInputDate.ToString("yyyy-MM-dd") + juhao;
             if (filter.EndInputDate > DateTime.MinValue)
-                strWhere += " AND a.input_Date" + less + equels + juhao + filter.EndInputDate.ToString("yyyy-MM-dd") + juhao;
+                strWhere += " AND a.input_Date" + less + juhao + filter.EndInputDate.AddDays(1).ToString("yyyy-MM-dd") + juhao;
 
             if (filter.PostedUserName != null)
                 if (!filter.PostedUserName.Equals(""))
