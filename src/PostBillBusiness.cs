@@ -180,7 +180,7 @@ namespace LorsaTix
             db.AddInParameter(command, "PostedTime", DbType.AnsiString, DateTime.Now);
             command.Connection = trans.Connection;
             command.Transaction = trans;
-            command.ExecuteNonQuery();
+            if (command.ExecuteNonQuery() == 0) return;
 
             #endregion
 
@@ -281,7 +281,7 @@ namespace LorsaTix
             csPosted.Parameters[3] = dataAccess.AddParameter("@PostedTime", DataAccess.DataType.DateTime);
             csPosted.Parameters[3].Value = DateTime.Now;
             IDbCommand commandWritePosted = dataAccess.NewCommand(csPosted, dataAccess.Connection, transaction);
-            commandWritePosted.ExecuteNonQuery();
+            if (commandWritePosted.ExecuteNonQuery() == 0) return;
 
             #endregion
 
