@@ -1333,6 +1333,7 @@ namespace LorsaTix
             strSql.AppendLine("SELECT SUM(Amount) AS ChargeAmount");
             strSql.AppendLine("FROM vCustomerAccount");
             strSql.AppendLine("WHERE Type = '费用'");
+            strSql.AppendLine("AND Customer_ID = @Customer_ID");
             // The start date is excluded and the end date included. For example, a start of 1
             // March and an end of 31 March cover 2 March to 31 March.
             strSql.AppendLine("AND BillDate > @DateBegin AND BillDate <= @DateEnd");
