@@ -555,7 +555,7 @@ namespace LorsaTix
             bool hastimestamp = new GenericBusiness().IsExistColumn("BuisnessMan", "UpdateTimeStamp");
 
             StringBuilder strSql = new StringBuilder();
-            strSql.AppendLine("SELECT BuisnessManID,Name,UPPER(RTRIM(CustomerID)) CustomerID,Sex,ShutOut,UpdateTimeStamp,CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp FROM BuisnessMan");
+            strSql.AppendLine("SELECT BuisnessManID,Name,UPPER(RTRIM(CustomerID)) CustomerID,Sex,ShutOut" + (hastimestamp ? ",UpdateTimeStamp,CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp" : "") + " FROM BuisnessMan");
             if (hastimestamp)
             {
                 strSql.AppendFormat("WHERE CAST(UpdateTimeStamp AS BIGINT)>{0} \n", timestamp);
