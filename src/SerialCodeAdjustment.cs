@@ -47,15 +47,15 @@ namespace LorsaTix
 
                     // Pads the recalculated table with every colour and length of the requested
                     // style that has no stock row yet. This way the result lists sellable
-                    // combinations even at zero stock. The NOT EXISTS checks the whole table, so a
-                    // colour already present for any length is skipped for all lengths.
+                    // combinations even at zero stock. The NOT EXISTS checks colour and length
+                    // together, so only the missing combinations are added.
                     sb.Clear();
                     sb.AppendFormat("INSERT INTO {0}(Customer_ID,Goods_No,ColorID,Long)", sDataTable);
                     sb.Append(" select  @Customer_ID AS Customer_ID,VGC.Goods_No,VGC.ColorID,L.Long from  vGoodsColor VGC ");
                     sb.AppendLine(" INNER JOIN GoodsLong L ON L.Goods_No=VGC.Goods_No");
-                    sb.AppendFormat(" LEFT JOIN {0} A ON A.Goods_No = VGC.Goods_No AND A.ColorID = VGC.ColorID", sDataTable);
+                    sb.AppendFormat(" LEFT JOIN {0} A ON A.Goods_No = VGC.Goods_No AND A.ColorID = VGC.ColorID AND A.Long = L.Long", sDataTable);
                     sb.Append(" where 1=1  and VGC.Goods_No=@Goods_No");
-                    sb.AppendFormat(" AND NOT EXISTS( SELECT 1 FROM {0} WHERE Goods_No=VGC.Goods_No and ColorID=VGC.ColorID)", sDataTable);
+                    sb.AppendFormat(" AND NOT EXISTS( SELECT 1 FROM {0} WHERE Goods_No=VGC.Goods_No and ColorID=VGC.ColorID and Long=L.Long)", sDataTable);
 
                     DbCommand cmd = db.GetSqlStringCommand(sb.ToString());
                     cmd.Connection = conn;
@@ -262,7 +262,7 @@ namespace LorsaTix
         public static string GetMaxIDEx(Database db, DbTransaction tran, string tableName, string columnName, string prefix, int digit)
         {
             StringBuilder sql = new StringBuilder();
-            sql.AppendFormat("SELECT MAX({0}) FROM [{1}]", columnName, tableName);
+            sql.AppendFormat("SELECT MAX({0}) FROM [{1}] WITH (UPDLOCK, HOLDLOCK) ", columnName, tableName);
             // Ordering is string MAX, so the counter part must be fixed-width for the maximum to
             // be numeric.
             sql.AppendFormat("WHERE [{0}] LIKE @Prefix + '%'", columnName);
@@ -310,35 +310,42 @@ namespace LorsaTix
                     centerDB.ManualConnection = true;
                     centerDB.Connection = centerDB.NewConnection();
                     centerDB.Connection.Open();
-                    DataAccess.CommandStruct cmdStruct = new DataAccess.CommandStruct();
-                    cmdStruct.CommandText = "p_ReCalcStockByWarehouse";
-                    cmdStruct.CommandType = CommandType.StoredProcedure;
-                    cmdStruct.Parameters = new IDataParameter[3];
-                    cmdStruct.Parameters[0] = centerDB.AddParameter("@DataTable", DataAccess.DataType.Varchar);
-                    cmdStruct.Parameters[0].Value = sDataTable;
-                    cmdStruct.Parameters[1] = centerDB.AddParameter("@Warehouse_No", DataAccess.DataType.Varchar);
-                    cmdStruct.Parameters[1].Value = sWarehouseNo;
-                    cmdStruct.Parameters[2] = centerDB.AddParameter("@EndDate", DataAccess.DataType.Varchar);
-                    cmdStruct.Parameters[2].Value = sEndDate;
-                    centerDB.ExecuteNonQuery(cmdStruct);
+                    try
+                    {
+                        DataAccess.CommandStruct cmdStruct = new DataAccess.CommandStruct();
+                        cmdStruct.CommandText = "p_ReCalcStockByWarehouse";
+                        cmdStruct.CommandType = CommandType.StoredProcedure;
+                        cmdStruct.Parameters = new IDataParameter[3];
+                        cmdStruct.Parameters[0] = centerDB.AddParameter("@DataTable", DataAccess.DataType.Varchar);
+                        cmdStruct.Parameters[0].Value = sDataTable;
+                        cmdStruct.Parameters[1] = centerDB.AddParameter("@Warehouse_No", DataAccess.DataType.Varchar);
+                        cmdStruct.Parameters[1].Value = sWarehouseNo;
+                        cmdStruct.Parameters[2] = centerDB.AddParameter("@EndDate", DataAccess.DataType.Varchar);
+                        cmdStruct.Parameters[2].Value = sEndDate;
+                        centerDB.ExecuteNonQuery(cmdStruct);
 
-                    //查询重算后的数据
-                    int maxSizeCount = new GenericBusiness().GetMaxSizeCount();
-                    string sizeField = SizeField.GetSizeAddField(maxSizeCount, "", "Quantity");
+                        //查询重算后的数据
+                        int maxSizeCount = new GenericBusiness().GetMaxSizeCount();
+                        string sizeField = SizeField.GetSizeAddField(maxSizeCount, "", "Quantity");
 
-                    sb.Clear();
-                    sb.AppendFormat("SELECT A.*, G.Goods_Name, G.UnitPrice, G.Pattern, G.Item, G.Size_Class, VGC.Color, {0} \n", sizeField);
-                    sb.AppendFormat("   FROM {0} A \n", sDataTable);
-                    sb.AppendFormat("       INNER JOIN Goods G ON A.Goods_No = G.Goods_No \n");
-                    sb.AppendFormat("       INNER JOIN vGoodsColor VGC ON A.Goods_No = VGC.Goods_No AND A.ColorID = VGC.ColorID \n");
-                    sb.AppendFormat("   WHERE A.Warehouse_No = @Warehouse_No AND A.Goods_No LIKE @Goods_No");
+                        sb.Clear();
+                        sb.AppendFormat("SELECT A.*, G.Goods_Name, G.UnitPrice, G.Pattern, G.Item, G.Size_Class, VGC.Color, {0} \n", sizeField);
+                        sb.AppendFormat("   FROM {0} A \n", sDataTable);
+                        sb.AppendFormat("       INNER JOIN Goods G ON A.Goods_No = G.Goods_No \n");
+                        sb.AppendFormat("       INNER JOIN vGoodsColor VGC ON A.Goods_No = VGC.Goods_No AND A.ColorID = VGC.ColorID \n");
+                        sb.AppendFormat("   WHERE A.Warehouse_No = @Warehouse_No AND A.Goods_No LIKE @Goods_No");
 
-                    DbCommand cmd = db.GetSqlStringCommand(sb.ToString());
-                    cmd.Connection = conn;
-                    cmd.CommandType = CommandType.Text;
-                    db.AddInParameter(cmd, "Warehouse_No", DbType.AnsiString, sWarehouseNo);
-                    db.AddInParameter(cmd, "Goods_No", DbType.AnsiString, sGoodsNo);
-                    dataset = db.ExecuteDataSet(cmd);
+                        DbCommand cmd = db.GetSqlStringCommand(sb.ToString());
+                        cmd.Connection = conn;
+                        cmd.CommandType = CommandType.Text;
+                        db.AddInParameter(cmd, "Warehouse_No", DbType.AnsiString, sWarehouseNo);
+                        db.AddInParameter(cmd, "Goods_No", DbType.AnsiString, sGoodsNo);
+                        dataset = db.ExecuteDataSet(cmd);
+                    }
+                    finally
+                    {
+                        centerDB.Connection.Close();
+                    }
                 }
                 catch (Exception err)
                 {
