@@ -35,6 +35,8 @@ namespace LorsaTix
 
             DataAccess dal = new DataAccess();
             ArrayList cmds = new ArrayList();
+            ArrayList linkCmds = new ArrayList();
+            IDataParameter linkParm = null;
 
             #region 创建临时表
             // Each temp table gets a GUID name with the dashes removed and a "##" global prefix.
@@ -262,10 +264,12 @@ namespace LorsaTix
                     Idps[0].Value = shopReturnNotice.NoticeId;
                     Idps[1].Value = shopReturnNotice.PuReNoticeID;
                     DataAccess.CommandStruct Cmds = new DataAccess.CommandStruct();
-                    Cmds.CommandText = "UPDATE PuReNotice SET ReNoticeID = @ReNoticeID WHERE PuReNoticeID = @PuReNoticeID";
+                    Cmds.CommandText = "UPDATE PuReNotice SET ReNoticeID = '' WHERE ReNoticeID = @ReNoticeID AND PuReNoticeID <> @PuReNoticeID; UPDATE PuReNotice SET ReNoticeID = @ReNoticeID WHERE PuReNoticeID = @PuReNoticeID";
                     Cmds.Parameters = Idps;
                     Cmds.CommandType = CommandType.Text;
-                    cmds.Add(Cmds);
+                    // A new notice is linked after the save, once its assigned id is known.
+                    if (saveState == 1) { linkParm = Idps[0]; linkCmds.Add(Cmds); }
+                    else cmds.Add(Cmds);
                 }
                 else
                 {
@@ -306,8 +310,14 @@ namespace LorsaTix
             }
             // Every queued command runs in one transaction, in the order it was added: create the
             // temp tables, fill them, save, then relink PuReNotice. If any command fails, the
-            // whole save rolls back, including the temp-table work and the PuReNotice update.
+            // whole save rolls back, including the temp-table work and, except for a new notice,
+            // the PuReNotice update.
             dal.ExecuteTran(cmds);
+            if (linkParm != null)
+            {
+                linkParm.Value = parm.Value;
+                dal.ExecuteTran(linkCmds);
+            }
 
             if (GlobalResource.IoLogBusinessMethod)
                 IoLog.WriteLog(GlobalResource.IoLogFile, ToString(), "成功执行SaveShopReturnNotice(shopReturnNotice:object)。");
