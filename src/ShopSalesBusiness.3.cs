@@ -596,9 +596,9 @@ namespace LorsaTix
 
                 cmd = database.GetSqlStringCommand(sb.ToString());
                 database.AddInParameter(cmd, "Customer_ID", DbType.AnsiString, customerId);
-                // When no date was given, the sales queries still filter on that minimum date, so
+                // When no date was given, the sales queries still filter on the SQL minimum date, so
                 // they return 0.
-                database.AddInParameter(cmd, "Date", DbType.DateTime, date.Date);
+                database.AddInParameter(cmd, "Date", DbType.DateTime, useDate ? date.Date : System.Data.SqlTypes.SqlDateTime.MinValue.Value);
                 if (useDate)
                 {
                     database.AddInParameter(cmd, "Year", DbType.Int16, year);
