@@ -683,8 +683,8 @@ namespace LorsaTix
             {
                 ds.Tables[3].TableName = "BrandMoney";
             }
-            // A fifth result set is always expected here, whether or not the fourth one was named.
-            ds.Tables[4].TableName = "CheckBill";
+            // A fifth result set is named only when the procedure returns one.
+            if (ds.Tables.Count >= 5) ds.Tables[4].TableName = "CheckBill";
             #region 增加VIP增值凭证资料
             string sqlVIPAddValue = @"SELECT B.PaymentName,SUM(C.Amount) Amount
                                FROM VIPAddValue A
