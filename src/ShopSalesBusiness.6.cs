@@ -454,11 +454,11 @@ namespace LorsaTix
                     dataparams2[0].Value = objMaxBillId + "%";
 
                     DataAccess.CommandStruct st = new DataAccess.CommandStruct();
-                    // Only the last four characters of PaymentWay are compared, and only when they
+                    // Only the last four characters of Manual_ID are compared, and only when they
                     // are numeric. The result is glued back onto the prefix without padding or
                     // incrementing, so a prefix "C01" + "M1" + "240305" with a best suffix "0042"
                     // returns "C01M12403050042".
-                    st.CommandText = "SELECT MAX(RIGHT(PaymentWay,4)) FROM [" + tableName + "] WHERE PaymentWay LIKE @ManualIdPrefix AND ISNUMERIC(RIGHT(PaymentWay,4)) = 1 ";
+                    st.CommandText = "SELECT MAX(RIGHT(Manual_ID,4)) FROM [" + tableName + "] WHERE Manual_ID LIKE @ManualIdPrefix AND ISNUMERIC(RIGHT(Manual_ID,4)) = 1 ";
                     st.CommandType = CommandType.Text;
                     st.Parameters = dataparams2;
                     object obj = access.ExecuteScalar(st);
