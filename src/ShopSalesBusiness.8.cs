@@ -70,7 +70,7 @@ namespace LorsaTix
                         sb.AppendLine("(Goods_No,ColorId,Long,UnitPrice,Discount,deliver_date");
                         sb.AppendLine(sizeFields);
                         sb.AppendLine(")");
-                        sb.AppendFormat("VALUES('{0}','{1}','{2}',{3},{4},'{5}'",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "VALUES('{0}','{1}','{2}',{3},{4},'{5}'",
                             EscapeSqlText(dr["goods_no"]), EscapeSqlText(dr["colorid"]), EscapeSqlText(dr["long"]),
                             ConvertService.ConvertToDecimal(dr["unitprice"]), ConvertService.ConvertToDecimal(dr["Discount"]),
                             EscapeSqlText(dr["deliver_date"]));
@@ -201,7 +201,7 @@ namespace LorsaTix
                     {
                         #region 创建临时表
                         tableName_New = "##" + Guid.NewGuid().ToString("N");
-                        dataAccess.ExecuteNonQuery("SELECT TOP 0 Goods_No INTO [" + tableName_New + "]");
+                        dataAccess.ExecuteNonQuery("SELECT TOP 0 Goods_No INTO [" + tableName_New + "] FROM Goods");
                         #endregion
 
                         #region 组织数据
@@ -367,12 +367,12 @@ namespace LorsaTix
                                 isAnyDeliver = true;
 
                             // The IDs are gathered into a list with a leading comma, which is
-                            // stripped below. An ID is skipped when its text already appears in
+                            // stripped below. An ID is skipped when it is already an entry in
                             // the list.
-                            if (!strSplitID.Contains(splitRetailOrderId))
+                            if (!(strSplitID + ",").Contains("," + splitRetailOrderId + ","))
                                 strSplitID = strSplitID + "," + splitRetailOrderId;
 
-                            if (!strSplitAutoID.Contains(splitRetailOrderAutoId))
+                            if (!(strSplitAutoID + ",").Contains("," + splitRetailOrderAutoId + ","))
                                 strSplitAutoID = strSplitAutoID + "," + splitRetailOrderAutoId;
                         }
 
