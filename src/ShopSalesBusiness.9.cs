@@ -245,62 +245,70 @@ namespace LorsaTix
             dataAccess.Connection = dataAccess.NewConnection();
             dataAccess.Connection.Open();
 
-            string guidID = "##" + Guid.NewGuid().ToString().Replace("-", "");
-
-            IDataParameter[] saleFindParas = new IDataParameter[3];
-
-            saleFindParas[0] = dataAccess.AddParameter("@Condition", DataAccess.DataType.String);
-            saleFindParas[0].Value = GetCondition(dataAccess, dtFindCondition, out guid);
-
-            saleFindParas[1] = dataAccess.AddParameter("@DataTable", DataAccess.DataType.String);
-            saleFindParas[1].Value = guidID;
-
-            //核销类型
-            saleFindParas[2] = dataAccess.AddParameter("@SaleTypeCondition", DataAccess.DataType.String);
-            saleFindParas[2].Value = saleTypeCondition;
-            //end
-            DataAccess.CommandStruct cmdStruct;
-            cmdStruct.CommandText = "pn_Check_Find";
-            cmdStruct.Parameters = saleFindParas;
-            cmdStruct.CommandType = CommandType.StoredProcedure;
-
-            dataAccess.ExecuteNonQuery(cmdStruct);
-
-            // 处理搜索商品明细，不计算明细的数量
-            bool searchByGoods = false;
-            DataRow[] rowsSearchByGoods = null;
-            rowsSearchByGoods = dsFindCondition.Tables[0].Select("ID = 'IsSearchByGoods'");
-            if (rowsSearchByGoods != null)
+            try
             {
-                if (rowsSearchByGoods.Length > 0)
+                string guidID = "##" + Guid.NewGuid().ToString().Replace("-", "");
+
+                IDataParameter[] saleFindParas = new IDataParameter[3];
+
+                saleFindParas[0] = dataAccess.AddParameter("@Condition", DataAccess.DataType.String);
+                saleFindParas[0].Value = GetCondition(dataAccess, dtFindCondition, out guid);
+
+                saleFindParas[1] = dataAccess.AddParameter("@DataTable", DataAccess.DataType.String);
+                saleFindParas[1].Value = guidID;
+
+                //核销类型
+                saleFindParas[2] = dataAccess.AddParameter("@SaleTypeCondition", DataAccess.DataType.String);
+                saleFindParas[2].Value = saleTypeCondition;
+                //end
+                DataAccess.CommandStruct cmdStruct;
+                cmdStruct.CommandText = "pn_Check_Find";
+                cmdStruct.Parameters = saleFindParas;
+                cmdStruct.CommandType = CommandType.StoredProcedure;
+
+                dataAccess.ExecuteNonQuery(cmdStruct);
+
+                // 处理搜索商品明细，不计算明细的数量
+                bool searchByGoods = false;
+                DataRow[] rowsSearchByGoods = null;
+                rowsSearchByGoods = dsFindCondition.Tables[0].Select("ID = 'IsSearchByGoods'");
+                if (rowsSearchByGoods != null)
                 {
-                    searchByGoods = ConvertService.ConvertToInt(rowsSearchByGoods[0]["Data"]) == 1;
+                    if (rowsSearchByGoods.Length > 0)
+                    {
+                        searchByGoods = ConvertService.ConvertToInt(rowsSearchByGoods[0]["Data"]) == 1;
+                    }
                 }
-            }
 
-            if (searchByGoods && !string.IsNullOrEmpty(guid))
+                if (searchByGoods && !string.IsNullOrEmpty(guid))
+                {
+                    StringBuilder stb = new StringBuilder();
+
+                    stb.Length = 0;
+                    stb.AppendLine(" UPDATE A SET " +
+                                   " Quantity = B.Quantity");
+                    stb.AppendLine(" FROM [" + guidID + "] A");
+                    stb.AppendLine("        INNER JOIN ( SELECT A.CheckID, SUM( ISNULL(B.Quantity,0)) As Quantity,");
+                    stb.AppendLine("                            SUM(ISNULL(B.Quantity,0)*ISNULL(B.DiscountPrice,0)) As Amount,");
+                    stb.AppendLine("                            SUM(ISNULL(B.Quantity,0)*ISNULL(GDP.DpPriceByRetail,0)) As DpAmount");
+                    stb.AppendLine("                     FROM [" + guidID + "] A");
+                    stb.AppendLine("                        INNER JOIN vn_CheckGoods B ON A.CheckID = B.CheckID");
+                    stb.AppendLine("                        LEFT  JOIN vGoodsDpPrice GDP ON A.Customer_ID = GDP.Customer_ID AND B.Goods_No = GDP.Goods_No");
+                    stb.AppendLine("                     WHERE EXISTS( SELECT 1 FROM [" + guid + "] D");
+                    stb.AppendLine("                                   WHERE ID = 'M_G_Goods_No' AND B.Goods_No = D.Data )");
+                    stb.AppendLine("                     GROUP BY A.CheckID");
+                    stb.AppendLine("         ) B ON A.CheckID = B.CheckID");
+
+                    dataAccess.ExecuteNonQuery(stb.ToString());
+                }
+
+                return dataAccess.ExecuteQueryDataSet(string.Format("SELECT * FROM [{0}]", guidID));
+            }
+            finally
             {
-                StringBuilder stb = new StringBuilder();
-
-                stb.Length = 0;
-                stb.AppendLine(" UPDATE A SET " +
-                               " Quantity = B.Quantity");
-                stb.AppendLine(" FROM [" + guidID + "] A");
-                stb.AppendLine("        INNER JOIN ( SELECT A.CheckID, SUM( ISNULL(B.Quantity,0)) As Quantity,");
-                stb.AppendLine("                            SUM(ISNULL(B.Quantity,0)*ISNULL(B.DiscountPrice,0)) As Amount,");
-                stb.AppendLine("                            SUM(ISNULL(B.Quantity,0)*ISNULL(GDP.DpPriceByRetail,0)) As DpAmount");
-                stb.AppendLine("                     FROM [" + guidID + "] A");
-                stb.AppendLine("                        INNER JOIN vn_CheckGoods B ON A.CheckID = B.CheckID");
-                stb.AppendLine("                        LEFT  JOIN vGoodsDpPrice GDP ON A.Customer_ID = GDP.Customer_ID AND B.Goods_No = GDP.Goods_No");
-                stb.AppendLine("                     WHERE EXISTS( SELECT 1 FROM [" + guid + "] D");
-                stb.AppendLine("                                   WHERE ID = 'M_G_Goods_No' AND B.Goods_No = D.Data )");
-                stb.AppendLine("                     GROUP BY A.CheckID");
-                stb.AppendLine("         ) B ON A.CheckID = B.CheckID");
-
-                dataAccess.ExecuteNonQuery(stb.ToString());
+                dataAccess.Close();
+                dataAccess.ManualConnection = false;
             }
-
-            return dataAccess.ExecuteQueryDataSet(string.Format("SELECT * FROM [{0}]", guidID));
         }
 
         /// <summary>
