@@ -3385,7 +3385,7 @@ WHERE s.FieldName='{1}'");
                 {
                     DataTable dt = dataSet.Tables[0];
                     string filter = string.Format("GoodsId='{0}' AND ColorId='{1}' AND GoodsLong='{2}' AND GoodsSize='{3}'",
-                        goods_No.Trim(), colorID.Trim(), goodsLong.Trim(), goodsSize.Trim());
+                        (goods_No ?? string.Empty).Trim(), (colorID ?? string.Empty).Trim(), (goodsLong ?? string.Empty).Trim(), (goodsSize ?? string.Empty).Trim());
                     DataRow[] foundRow1 = dt.Select(filter);
                     foreach (DataRow dr in foundRow1)
                     {
