@@ -1405,7 +1405,6 @@ namespace LorsaTix
                                 sbSql.AppendLine("WHERE B.TokenCoilID = @TokenCoilID AND ISNULL(CAST(B.TokenCoilUseID AS VARCHAR(50)),'') = '' ");
                                 sbSql.AppendLine("DELETE TokenCoilCust ");
                                 sbSql.AppendLine("WHERE TokenCoilUseID = (SELECT TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = @TokenCoilID)");
-                                sbSql.AppendLine("AND NOT EXISTS (SELECT 1 FROM TokenCoilCust WHERE TokenCoilUseID <> (SELECT TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = @TokenCoilID))");
                                 sbSql.AppendLine("INSERT INTO TokenCoilCust(TokenCoilID, Customer_ID, TokenCoilUseID)");
                                 sbSql.AppendLine(" SELECT '', Customer_ID, (SELECT TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = @TokenCoilID)");
                                 sbSql.AppendLine("FROM " + tokenCoilCustTable);
@@ -1974,11 +1973,14 @@ namespace LorsaTix
             #region 清理重复单据
 
             sbSql.Clear();
+            if (!string.IsNullOrWhiteSpace(tokenCoilID))
+            {
             sbSql.AppendLine("DELETE FROM TokenCoilCust WHERE TokenCoilID = '" + tokenCoilID + "' ");
             sbSql.AppendLine("DELETE FROM TokenCoilCust WHERE TokenCoilUseID = (SELECT TOP 1 TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = '" + tokenCoilID + "')");
             sbSql.AppendLine("DELETE FROM TokenCoilGoodsCondition WHERE TokenCoilID = '" + tokenCoilID + "' ");
             sbSql.AppendLine("DELETE FROM TokenCoilGoodsCondition WHERE TokenCoilUseID = (SELECT TOP 1 TokenCoilUseID FROM TokenCoil WHERE TokenCoilID = '" + tokenCoilID + "')");
             sbSql.AppendLine("DELETE FROM TokenCoil WHERE TokenCoilID = '" + tokenCoilID + "' ");
+            }
             sbSql.AppendLine(";WITH cteData ");
             sbSql.AppendLine("AS (");
             sbSql.AppendLine("    SELECT TOP 1 PaymentID ");
@@ -2085,11 +2087,14 @@ namespace LorsaTix
             #region 清理重复单据
 
             sbSql.Clear();
+            if (!string.IsNullOrWhiteSpace(tokenCoilID))
+            {
             sbSql.AppendLine("DELETE FROM DiscountTicketCust WHERE DiscountTicketID = '" + tokenCoilID + "' ");
             sbSql.AppendLine("DELETE FROM DiscountTicketCust WHERE DiscountTicketUseID = (SELECT TOP 1 DiscountTicketUseID FROM DiscountTicket WHERE DiscountTicketID = '" + tokenCoilID + "')");
             sbSql.AppendLine("DELETE FROM DiscountTicketGoodsCondition WHERE DiscountTicketID = '" + tokenCoilID + "' ");
             sbSql.AppendLine("DELETE FROM DiscountTicketGoodsCondition WHERE DiscountTicketUseID = (SELECT TOP 1 DiscountTicketUseID FROM DiscountTicket WHERE DiscountTicketID = '" + tokenCoilID + "')");
             sbSql.AppendLine("DELETE FROM DiscountTicket WHERE DiscountTicketID = '" + tokenCoilID + "' ");
+            }
 
             sbSql.AppendLine("DELETE FROM DiscountTicketCust WHERE DiscountTicketID = '" + newNobillNo + "' ");
             sbSql.AppendLine("DELETE FROM DiscountTicketCust WHERE DiscountTicketUseID = (SELECT TOP 1 DiscountTicketUseID FROM DiscountTicket WHERE DiscountTicketID = '" + newNobillNo + "')");
