@@ -262,6 +262,7 @@ namespace LorsaTix
             }
             finally
             {
+                da.Close();
                 da.ManualConnection = false;
             }
             return dsErrorInfo;
@@ -310,6 +311,11 @@ namespace LorsaTix
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                da.Close();
+                da.ManualConnection = false;
             }
         }
 
@@ -438,7 +444,11 @@ namespace LorsaTix
                 comm.CommandText = strSql;
                 db.AddInParameter(comm, "PageBegin", DbType.Int32, pageSize * (pageIndex - 1));
                 db.AddInParameter(comm, "PageEnd", DbType.Int32, pageSize * pageIndex);
-                ds = db.ExecuteDataSet(comm);
+                comm.Connection = conn;
+                DbDataAdapter adapter = db.GetDataAdapter();
+                adapter.SelectCommand = comm;
+                ds = new DataSet();
+                adapter.Fill(ds);
                 ds.Tables[0].TableName = "VipIntegralExchange";
             }
             // RowNumber exists only to cut out the page. It is dropped so paged and unpaged
@@ -668,6 +678,7 @@ namespace LorsaTix
                 // Commit comes before the push, so the points push only runs for an approval that
                 // is already stored.
                 tran.Commit();
+                blnTransaction = false;
 
                 //------------推送VIP积分同步通知------------
                 System.Data.DataTable dtIntegar = Torvoza.Fgs.DAL.Generic.SelectTableDataByID(

@@ -28,6 +28,11 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             return connection;
         }
 
+        public DbDataAdapter GetDataAdapter()
+        {
+            return factory.CreateDataAdapter();
+        }
+
         public virtual DbCommand GetSqlStringCommand(string query)
         {
             return NewCommand(query, CommandType.Text);
@@ -67,7 +72,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             DataSet dataSet = new DataSet();
             Run(command, transaction, delegate
             {
-                DbDataAdapter adapter = factory.CreateDataAdapter();
+                DbDataAdapter adapter = GetDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(dataSet);
             });
