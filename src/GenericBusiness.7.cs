@@ -357,13 +357,12 @@ namespace LorsaTix
                         for (int i = 1; i <= intSizeCount; i++)
                         {
                             strSQL.Length = 0;
-                            // Rows with no matching stock row are not joined, so they keep their
-                            // status and StockQuantity stays 0. A count above the stock sets -3
-                            // even when an earlier failure was recorded.
-                            strSQL.AppendLine(@"UPDATE a SET a.StockQuantity=z.Quantity,a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
+                            // Rows with no matching stock row count as zero stock. A count above
+                            // the stock sets -3 even when an earlier failure was recorded.
+                            strSQL.AppendLine(@"UPDATE a SET a.StockQuantity=ISNULL(z.Quantity,0),a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
                             strSQL.AppendFormat(@"FROM [{0}] a", strTempTable3);
                             strSQL.AppendLine();
-                            strSQL.AppendLine("INNER JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
+                            strSQL.AppendLine("LEFT JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
                             strSQL.AppendFormat(",SUM(cc.S{0}) Quantity", i);
                             strSQL.AppendLine();
                             strSQL.AppendLine("FROM Stock ca");
@@ -462,10 +461,10 @@ namespace LorsaTix
                             for (int i = 1; i <= intSizeCount; i++)
                             {
                                 strSQL.Length = 0;
-                                strSQL.AppendLine(@"UPDATE a SET a.StockQuantity=z.Quantity,a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
+                                strSQL.AppendLine(@"UPDATE a SET a.StockQuantity=ISNULL(z.Quantity,0),a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
                                 strSQL.AppendFormat(@"FROM [{0}] a", strTempTable3);
                                 strSQL.AppendLine();
-                                strSQL.AppendLine("INNER JOIN (SELECT Goods_No,ColorId,Long");
+                                strSQL.AppendLine("LEFT JOIN (SELECT Goods_No,ColorId,Long");
                                 // Summing the positive and negated rows gives stock after checks.
                                 // For example, 10 in stock and 4 in checks leaves 6 available.
                                 strSQL.AppendFormat(",SUM(S{0}) Quantity", i);
@@ -484,10 +483,10 @@ namespace LorsaTix
                             for (int i = 1; i <= intSizeCount; i++)
                             {
                                 strSQL.Length = 0;
-                                strSQL.AppendLine(@"UPDATE a SET a.StockQuantity=z.Quantity,a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
+                                strSQL.AppendLine(@"UPDATE a SET a.StockQuantity=ISNULL(z.Quantity,0),a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
                                 strSQL.AppendFormat(@"FROM [{0}] a", strTempTable3);
                                 strSQL.AppendLine();
-                                strSQL.AppendLine("INNER JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
+                                strSQL.AppendLine("LEFT JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
                                 strSQL.AppendFormat(",SUM(cc.S{0}) Quantity", i);
                                 strSQL.AppendLine();
                                 strSQL.AppendLine("FROM CStock ca");

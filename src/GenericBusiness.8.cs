@@ -426,10 +426,10 @@ namespace LorsaTix
                                 for (int i = 1; i <= maxSizeCount; i++)
                                 {
                                     sbSql.Length = 0;
-                                    sbSql.AppendLine("UPDATE a SET a.StockQuantity=z.Quantity,a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
+                                    sbSql.AppendLine("UPDATE a SET a.StockQuantity=ISNULL(z.Quantity,0),a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
                                     sbSql.AppendFormat("FROM [{0}] a", strTableName);
                                     sbSql.AppendLine();
-                                    sbSql.AppendLine("INNER JOIN (SELECT Goods_No,ColorId,Long");
+                                    sbSql.AppendLine("LEFT JOIN (SELECT Goods_No,ColorId,Long");
                                     sbSql.AppendFormat(",SUM(S{0}) Quantity", i);
                                     sbSql.AppendLine();
                                     sbSql.AppendFormat("FROM [{0}]", strTableName1);
@@ -450,10 +450,10 @@ namespace LorsaTix
                                 for (int i = 1; i <= maxSizeCount; i++)
                                 {
                                     sbSql.Length = 0;
-                                    sbSql.AppendLine("UPDATE a SET a.StockQuantity=z.Quantity,a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
+                                    sbSql.AppendLine("UPDATE a SET a.StockQuantity=ISNULL(z.Quantity,0),a.Status=CASE WHEN ISNULL(a.Counts,0)>ISNULL(z.Quantity,0) THEN -3 ELSE a.Status END");
                                     sbSql.AppendFormat("FROM [{0}] a", strTableName);
                                     sbSql.AppendLine();
-                                    sbSql.AppendLine("INNER JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
+                                    sbSql.AppendLine("LEFT JOIN (SELECT ca.Goods_No,cc.ColorId,cc.Long");
                                     sbSql.AppendFormat(",SUM(cc.S{0}) Quantity", i);
                                     sbSql.AppendLine();
                                     sbSql.AppendLine("FROM CStock ca");
