@@ -2105,6 +2105,7 @@ namespace LorsaTix
             sb.AppendLine("SELECT SUM(Amount) AS ChargeAmount");
             sb.AppendLine("FROM vCustomerAccount");
             sb.AppendLine("WHERE Type = '费用'");
+            sb.AppendLine("AND Customer_ID = @Customer_ID");
             sb.AppendLine("AND BillDate > @DateBegin AND BillDate <= @DateEnd");
                 
             DataAccess da = new DataAccess();
