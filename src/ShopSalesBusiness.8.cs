@@ -339,7 +339,7 @@ namespace LorsaTix
                         // The filter picks the split lines that match this sale line on goods,
                         // colour, length, size and discounted price.
                         dtSplitRetailOrderDetail.DefaultView.RowFilter =
-                            string.Format(
+                            string.Format(CultureInfo.InvariantCulture,
                                 "Goods_No='{0}' AND ColorID='{1}' AND Long='{2}' AND Size='{3}' AND DiscountPrice = {4}",
                                 goodsNo, colorID, longName, sizeName, discountPrice);
 

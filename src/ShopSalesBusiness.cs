@@ -2258,7 +2258,7 @@ namespace LorsaTix
                                     strSaleType.Length = 0;
                                     strSaleType.AppendLine("INSERT INTO VIPAddIntegral(VipAddIntegralID,VipAddIntegral_Date,Manual_ID,VIP,Payment,Integral,Operator,Input_Date,PostUser,PostedDate,Posted,Remark)");
                                     strSaleType.AppendFormat("SELECT '{0}',CONVERT(CHAR(10),GETDATE(),120),'{1}','{2}'", newVipAddIntegralID, shopSales.SalesId, shopSales.VipId.Replace("'", "''"));
-                                    strSaleType.AppendFormat("       ,'赠送',{0}", Convert.ToDecimal(dtGmSpromoex.Rows[0]["Integral"]));
+                                    strSaleType.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "       ,'赠送',{0}", Convert.ToDecimal(dtGmSpromoex.Rows[0]["Integral"]));
                                     strSaleType.AppendFormat("       ,Operator,Input_Date,PostUser,PostedDate,Posted,'{0}'", dtGmSpromoex.Rows[0]["SPromoID"].ToString().Replace("'", "''"));
                                     strSaleType.AppendFormat("FROM vn_Check ");
                                     strSaleType.AppendFormat("WHERE CheckID = '{0}'", checkId);
