@@ -275,8 +275,8 @@ namespace LorsaTix
             sql.AppendFormat("SELECT TOP {0}", recordCount);
             sql.AppendLine();
             sql.AppendLine("UPPER(RTRIM(LTRIM(Goods_No))) Goods_No,UPPER(RTRIM(LTRIM(ColorID))) ColorID");
-            sql.AppendLine(",UPPER(RTRIM(LTRIM(Long))) Long,UPPER(RTRIM(LTRIM(Size))) Size,UPPER(RTRIM(LTRIM(Barcode))) Barcode,UpdateTimestamp");
-            sql.AppendLine(",CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp");
+            sql.AppendLine(",UPPER(RTRIM(LTRIM(Long))) Long,UPPER(RTRIM(LTRIM(Size))) Size,UPPER(RTRIM(LTRIM(Barcode))) Barcode" + (isCol ? ",UpdateTimestamp" : ""));
+            if (isCol) sql.AppendLine(",CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp");
             sql.AppendLine("FROM Barcode");
             // Without the UpdateTimeStamp column the timestamp is ignored and an unordered TOP
             // batch is returned.
@@ -312,8 +312,8 @@ namespace LorsaTix
             sql.AppendFormat("SELECT TOP {0}", recordCount);
             sql.AppendLine();
             sql.AppendLine("UPPER(RTRIM(LTRIM(a.Goods_No))) Goods_No,UPPER(RTRIM(LTRIM(a.ColorID))) ColorID");
-            sql.AppendLine(",UPPER(RTRIM(LTRIM(a.Long))) Long,UPPER(RTRIM(LTRIM(a.Size))) Size,UPPER(RTRIM(LTRIM(Barcode))) Barcode,a.UpdateTimestamp");
-            sql.AppendLine(",CAST(a.UpdateTimeStamp AS BIGINT) _UpdateTimeStamp");
+            sql.AppendLine(",UPPER(RTRIM(LTRIM(a.Long))) Long,UPPER(RTRIM(LTRIM(a.Size))) Size,UPPER(RTRIM(LTRIM(Barcode))) Barcode" + (isCol ? ",a.UpdateTimestamp" : ""));
+            if (isCol) sql.AppendLine(",CAST(a.UpdateTimeStamp AS BIGINT) _UpdateTimeStamp");
             sql.AppendLine("FROM Barcode a");
             sql.AppendLine("INNER JOIN Goods g ON a.Goods_No=g.Goods_No");
             sql.AppendLine("WHERE g.Brand=@Brand");

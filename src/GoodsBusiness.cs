@@ -1512,7 +1512,7 @@ namespace LorsaTix
                 strSql.AppendLine(@",GoodsRemark,UPPER(RTRIM(LTRIM(HelpRemember))) HelpRemember");
                 strSql.AppendLine(@",SizeTypeID,DpPrice2, DpPrice3,DpPrice4,DpPrice5,DpPrice6,DpPrice7");
                 strSql.AppendLine(@",DpPrice8,DpPrice9,DpPrice10,DpPrice11,DpPrice12,BuPrice,QiPrice,PuPrice");
-                strSql.AppendLine(@",MaiPrice,ShutOut,TaxRate,UpdateTimestamp, CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp");
+                strSql.AppendLine(@",MaiPrice,ShutOut,TaxRate" + (isExistUpdateTimeStamp ? ",UpdateTimestamp, CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp" : ""));
                 strSql.AppendLine(@",XingZhi,Category2,Designer,GoodsDate,EstimatedDeliveryDate,Definition1,Definition2,Definition3");
                 strSql.AppendLine(@",Definition4,Definition5,Definition6,Definition7,Definition8");
                 strSql.AppendFormat(@"INTO [{0}] FROM Goods", tmpTableId);
