@@ -545,7 +545,15 @@ namespace LorsaTix
             cs.CommandText = mergeSql.ToString() + sbFrom.ToString() + sbWhere.ToString() + orderBy;
             cs.Parameters = paraList.ToArray();
             cs.CommandType = CommandType.Text;
-            return da.ExecuteQueryDataSet(cs);
+            try
+            {
+                return da.ExecuteQueryDataSet(cs);
+            }
+            finally
+            {
+                da.Close();
+                da.ManualConnection = false;
+            }
         }
 
         /// <summary>

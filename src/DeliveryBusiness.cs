@@ -1421,6 +1421,10 @@ namespace LorsaTix
                     trans.Rollback();
                 throw ex;
             }
+            finally
+            {
+                if (da != null) da.Close();
+            }
         }
 
         #endregion

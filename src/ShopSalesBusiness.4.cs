@@ -638,6 +638,7 @@ namespace LorsaTix
            
 
             DataTable dataTable = itemDa.ExecuteQueryDataTable(cs);
+            itemDa.Close();
 
             // This method always returns an array and never null. It is empty when nothing
             // matches, unlike the sales queries.

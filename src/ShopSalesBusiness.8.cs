@@ -293,6 +293,7 @@ namespace LorsaTix
             cs1.Parameters = pars1;
 
             DataTable dtCheckScale = dataAccess.ExecuteQueryDataTable(cs1);
+            dataAccess.Close();
             dtCheckScale.TableName = "CheckScale";
             ds.Tables.Add(dtCheckScale.Copy());
 
