@@ -514,13 +514,13 @@ namespace LorsaTix
 
                 //提交数据库事务
                 dbTransaction.Commit();
+                dbTransactionStarted = false;
 
                 //单据外的事务，在事务之外执行
                 if (taskSeq > 0)
                 {
                     // Runs only after Commit, because the task is executed outside this database
-                    // transaction. If it throws, the catch block calls Rollback on a transaction
-                    // that has already been committed.
+                    // transaction.
                     CentralAPI.ExecuteTask(taskSeq);
                 }
 

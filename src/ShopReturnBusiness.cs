@@ -991,13 +991,14 @@ namespace LorsaTix
 
                             TransactionDB.NewCommand(CS, TransactionDB.Connection, tran).ExecuteNonQuery();
                             tran.Commit();
+                            tran = null;
 
                             new PureceiptBusiness().PostedPureceipt(billId1, postedUser, true);
                         }
 
                         catch (Exception ex)
                         {
-                            tran.Rollback();
+                            if (tran != null) tran.Rollback();
                             throw ex;
                         }
                         finally

@@ -447,9 +447,9 @@ namespace LorsaTix
                     PostBillBusiness.WriteStock(dataAccess, transaction, maxbillid, "CheckL", "CheckLGoods", "CheckLDetail", "CheckID", "CheckGoodsID", "Customer_ID", iMaximumNumberSize, -1, 2);
 
 				transaction.Commit();
+                dataAccessTransFlag = false;
                 // The log is written after Commit. If logging throws, the sale is already saved,
-                // yet the caller still gets an exception, and the catch block then calls Rollback
-                // on a transaction that was already committed.
+                // yet the caller still gets an exception.
                 new GenericBusiness().WriteLog("服务端", shopSales.UserId, "NewPos", "保存", string.Format("尺码明细记录{0}条", shopSales.Detail.Length), "NewPos", maxbillid.ToString(), "", "", "");
                 new GenericBusiness().WriteLog("服务端", shopSales.UserId, "NewPos", "保存", string.Format("付款方式记录{0}条", shopSales.SalesPay.Length), "NewPos", maxbillid.ToString(), "", "", "");
                 return maxbillid;

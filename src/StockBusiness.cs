@@ -1857,6 +1857,7 @@ namespace LorsaTix
                 // a customer, together with the same recalculated table name.
                 PostBillBusiness.WriteStock(da, tran, dataTable, nMaxSizeCount, 1, warehouseId, true);
                 tran.Commit();
+                isTrans = false;
                 new GenericBusiness().WriteLog("服务端", string.Empty, "仓库结存", "更新当前库存", date, warehouseId,
                     "智能分公司", string.Empty, string.Empty, string.Empty);
             }
@@ -2152,6 +2153,7 @@ namespace LorsaTix
                 isTrans = true;
                 PostBillBusiness.WriteStock(da, tran, dataTable, nMaxSizeCount, 2, customerId, true);
                 tran.Commit();
+                isTrans = false;
                 new GenericBusiness().WriteLog("服务端", string.Empty, "店铺结存", "更新当前库存", date, customerId,
                     "智能分公司", string.Empty, string.Empty, string.Empty);
             }
