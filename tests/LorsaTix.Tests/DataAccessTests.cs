@@ -77,5 +77,11 @@ namespace LorsaTix.Tests
         {
             Assert.Throws<SqlException>(() => new CompanyBusiness().GetCompanyListByUser("admin"));
         }
+
+        [Fact]
+        public void LoginWithAPasswordOutsideTheCodeTableReachesTheServer()
+        {
+            Assert.Throws<SqlException>(() => new UserBusiness().VerifyUser("admin", "密码1"));
+        }
     }
 }
