@@ -141,10 +141,7 @@ namespace LorsaTix
             finally
             {
                 // Closing the session also drops the temporary goods table.
-                if (obj != null && obj.Connection != null)
-                {
-                    obj.Connection.Close();
-                }
+                if (obj != null) obj.Close();
             }
         }
 
