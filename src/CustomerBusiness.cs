@@ -1940,7 +1940,7 @@ namespace LorsaTix
         {
             bool isExistTimestamp = new GenericBusiness().IsExistColumn("Customer", "UpdateTimeStamp");
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(isExistTimestamp ? "SELECT *,CAST(UpdateTimeStamp AS BIGINT) _UpdateTimeStamp FROM Customer" : "SELECT *,CAST(NULL AS BIGINT) _UpdateTimeStamp FROM Customer");
+            sb.AppendLine("SELECT *,CAST(" + (isExistTimestamp ? "UpdateTimeStamp" : "NULL") + " AS BIGINT) _UpdateTimeStamp FROM Customer");
             if (isExistTimestamp)
             {
                 sb.AppendFormat("WHERE CAST(UpdateTimeStamp AS BIGINT)>{0} \n", timestamp);
