@@ -35,6 +35,7 @@ namespace LorsaTix{
 				pars[0] = da.AddParameter("@saveState",DataAccess.DataType.Int);
 				switch(colors[i].ObjectState){
 					case ObjectState.Added:
+					case ObjectState.Unchanged:
 						pars[0].Value = 1;
 						break;
 					case ObjectState.Modified:
@@ -43,8 +44,8 @@ namespace LorsaTix{
 					case ObjectState.Deleted:
 						pars[0].Value = 3;
 						break;
-					// Unchanged rows are skipped, and since the table was just cleared they
-					// disappear from DictColor.
+					// The table was just cleared, so unchanged rows are inserted again with the
+					// added ones; any other state is skipped.
 					default:
 						pars[0].Value = 0;
 						continue; //执行完毕退出当次循环，继续执行后面的循环

@@ -34,6 +34,7 @@ namespace LorsaTix{
 				pars[0] = da.AddParameter("@saveState",DataAccess.DataType.Int);
 				switch(goodsColors[i].ObjectState){
 					case ObjectState.Added:
+					case ObjectState.Unchanged:
 						pars[0].Value = 1;
 						break;
 					case ObjectState.Modified:
@@ -42,8 +43,8 @@ namespace LorsaTix{
 					case ObjectState.Deleted:
 						pars[0].Value = 3;
 						break;
-					// Unchanged rows are skipped, so after the delete they are gone from
-					// DictGoodsColor.
+					// Unchanged rows are inserted again with the added ones, as the delete above
+					// removed them; any other state is skipped.
 					default:
 						pars[0].Value = 0;
 						continue; //执行完毕退出当次循环，继续执行后面的循环
