@@ -407,7 +407,7 @@ namespace LorsaTix
                             strSQL.AppendLine("INNER JOIN CStockDetail c ON a.StockCode=c.StockCode");
                             // Only stock for goods, colour and length in this batch is copied,
                             // which keeps the work table small.
-                            strSQL.AppendFormat("INNER JOIN [{0}] ggg ON a.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong",strTempTable3);
+                            strSQL.AppendFormat("INNER JOIN (SELECT DISTINCT GoodsID,ColorID,GoodsLong FROM [{0}]) ggg ON a.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong",strTempTable3);
                             strSQL.AppendLine();
                             strSQL.AppendLine("WHERE a.Customer_ID=@Customer_ID");
                             DataAccess.CommandStruct cs5 = new DataAccess.CommandStruct();
@@ -450,7 +450,7 @@ namespace LorsaTix
                                 strSQL.AppendLine();
                                 strSQL.AppendFormat(@"INNER JOIN [{0}Detail] c ON b.CheckGoodsID=c.CheckGoodsID", strMasterTableName);
                                 strSQL.AppendLine();
-                                strSQL.AppendFormat("INNER JOIN [{0}] ggg ON b.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong",strTempTable3);
+                                strSQL.AppendFormat("INNER JOIN (SELECT DISTINCT GoodsID,ColorID,GoodsLong FROM [{0}]) ggg ON b.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong",strTempTable3);
                                 strSQL.AppendLine();
                                 // Check rows whose FormulaID is '1' are not subtracted.
                                 strSQL.AppendLine("WHERE ISNULL(a.FormulaID,'')<>'1'");

@@ -195,7 +195,7 @@ namespace LorsaTix
                         sbSql.AppendLine();
                         sbSql.AppendLine("FROM CStock a");
                         sbSql.AppendLine("INNER JOIN CStockDetail c ON a.StockCode=c.StockCode");
-                        sbSql.AppendFormat("INNER JOIN [{0}] ggg ON a.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", tabTempGoods);
+                        sbSql.AppendFormat("INNER JOIN (SELECT DISTINCT GoodsID,ColorID,GoodsLong FROM [{0}]) ggg ON a.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", tabTempGoods);
                         sbSql.AppendLine();
                         sbSql.AppendLine("WHERE a.Customer_ID=@Customer_ID");
                         DataAccess.CommandStruct csStock = new DataAccess.CommandStruct();
@@ -237,7 +237,7 @@ namespace LorsaTix
                             sbSql.AppendLine();
                             sbSql.AppendFormat("INNER JOIN [{0}Detail] c ON b.CheckGoodsID=c.CheckGoodsID", checkBillMaster);
                             sbSql.AppendLine();
-                            sbSql.AppendFormat("INNER JOIN [{0}] ggg ON b.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", tabTempGoods);
+                            sbSql.AppendFormat("INNER JOIN (SELECT DISTINCT GoodsID,ColorID,GoodsLong FROM [{0}]) ggg ON b.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", tabTempGoods);
                             sbSql.AppendLine();
                             sbSql.AppendLine("WHERE ISNULL(a.FormulaID,'')<>'1'");
                             sbSql.AppendLine("GROUP BY b.Goods_No,c.ColorID,c.Long");

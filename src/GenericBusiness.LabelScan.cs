@@ -376,7 +376,7 @@ namespace LorsaTix
                                 sbSql.AppendLine();
                                 sbSql.AppendLine("FROM CStock a");
                                 sbSql.AppendLine("INNER JOIN CStockDetail c ON a.StockCode=c.StockCode");
-                                sbSql.AppendFormat("INNER JOIN [{0}] ggg ON a.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", strTableName);
+                                sbSql.AppendFormat("INNER JOIN (SELECT DISTINCT GoodsID,ColorID,GoodsLong FROM [{0}]) ggg ON a.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", strTableName);
                                 sbSql.AppendLine();
                                 sbSql.AppendLine("WHERE a.Customer_ID=@Customer_ID");
 
@@ -417,7 +417,7 @@ namespace LorsaTix
                                     sbSql.AppendLine();
                                     sbSql.AppendFormat("INNER JOIN [{0}Detail] c ON b.CheckGoodsID=c.CheckGoodsID", strCheckTable);
                                     sbSql.AppendLine();
-                                    sbSql.AppendFormat("INNER JOIN [{0}] ggg ON b.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", strTableName);
+                                    sbSql.AppendFormat("INNER JOIN (SELECT DISTINCT GoodsID,ColorID,GoodsLong FROM [{0}]) ggg ON b.Goods_No=ggg.GoodsID AND c.ColorID=ggg.ColorID AND c.Long=ggg.GoodsLong", strTableName);
                                     sbSql.AppendLine();
                                     sbSql.AppendLine("WHERE ISNULL(a.FormulaID,'')<>'1'");
                                     sbSql.AppendLine("GROUP BY b.Goods_No,c.ColorID,c.Long");
