@@ -564,7 +564,7 @@ namespace LorsaTix
                     // branch. Cards whose Flag is NULL or 0 are kept.
                     sbSql.AppendFormat(@"SELECT a.VIP,a.EncryptVip,a.Name,a.VipGrade,a.Customer_ID,a.BirthDate
                                 ,a.Sex,a.Tel,a.MobileTel,a.Information,a.Address,a.Remark
-                                ,a.MobileTel2,a.MobileTel3, a.Integral,a.Email
+                                ,a.MobileTel2,a.MobileTel3, a.Integral,a.Email,a.DevBuisnessManID,a.MaiBuisnessManID
                             INTO [{0}] FROM CustomerVip a WHERE a.Customer_ID=@Customer_ID AND ISNULL(a.Flag,0)=0 ", vipCustomerTable);
 
                     List<IDataParameter> ilist = new List<IDataParameter>();
@@ -676,7 +676,7 @@ namespace LorsaTix
                     // one store does not pull in unrelated members from elsewhere.
                     sbSql.AppendFormat(@"INSERT INTO [{0}] SELECT a.VIP,a.EncryptVip,a.Name,a.VipGrade,a.Customer_ID,a.BirthDate
                                 ,a.Sex,a.Tel,a.MobileTel,a.Information,a.Address,a.Remark
-                                ,a.MobileTel2,a.MobileTel3, a.Integral,a.Email FROM CustomerVip a WHERE a.Customer_ID<>@Customer_ID AND ISNULL(a.Flag,0)=0 ", vipCustomerTable);
+                                ,a.MobileTel2,a.MobileTel3, a.Integral,a.Email,a.DevBuisnessManID,a.MaiBuisnessManID FROM CustomerVip a WHERE a.Customer_ID<>@Customer_ID AND ISNULL(a.Flag,0)=0 ", vipCustomerTable);
                     //VIP分组相同的门店
                     object gobj = GenericBusiness.GetColumnValue("Customer", "VipUseGroup", string.Format("WHERE Customer_ID = '{0}'", EscapeSqlLiteral(customerNo)));
                     string grp = Common.ToString(gobj);
