@@ -1781,7 +1781,7 @@ namespace LorsaTix
 
                     StringBuilder sb = new StringBuilder();
                     sb.Length = 0;
-                    sb.AppendFormat("{0} SELECT '{1}' _guid,* {2} FROM [{3}Goods] WHERE CheckID='{4}'",
+                    sb.AppendFormat("{0} SELECT '{1}' _guid,* {2} FROM [{3}Goods] WHERE DeliveryID='{4}'",
                         gTmpTable ? "INSERT INTO [_Log_DeliveryGoods]" : "",
                         gid,
                         gTmpTable ? "" : "INTO [_Log_DeliveryGoods]",
@@ -1789,10 +1789,10 @@ namespace LorsaTix
                     da.NewCommand(sb.ToString(), da.Connection, trans).ExecuteNonQuery();
 
                     sb.Length = 0;
-                    sb.AppendFormat("{0} SELECT '{1}' _guid,CheckGoodsID,ColorID,Long,{2} {3} FROM [{4}Detail] WHERE CheckGoodsID LIKE '{5}%'",
-                        bTmpTable ? "INSERT INTO [_Log_CheckDetail]" : "",
+                    sb.AppendFormat("{0} SELECT '{1}' _guid,DeliveryGoodsID,ColorID,Long,{2} {3} FROM [{4}Detail] A WHERE EXISTS (SELECT 1 FROM DeliveryGoods WHERE DeliveryID='{5}' AND DeliveryGoodsID=A.DeliveryGoodsID)",
+                        bTmpTable ? "INSERT INTO [_Log_DeliveryDetail]" : "",
                         gid, SizeField.GetSizeFieldWithoutIsNull(maxSizeCount,"",""),
-                        bTmpTable ? "" : "INTO [_Log_CheckDetail]",
+                        bTmpTable ? "" : "INTO [_Log_DeliveryDetail]",
                         "Delivery", maxBillId);
                     da.NewCommand(sb.ToString(), da.Connection, trans).ExecuteNonQuery();
 
