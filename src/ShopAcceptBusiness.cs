@@ -508,9 +508,8 @@ namespace LorsaTix
 				sa.UserId = dt1.Rows[0]["userId"].ToString();
 				sa.Remark = dt1.Rows[0]["remark"].ToString();
 				sa.ShopDeliveryId =dt1.Rows[0]["shopDeliveryId"].ToString();
-				// A DBNull posted value passes the null check, and bool.Parse("") then throws. A
-				// NULL in this column fails the load.
-				sa.Posted = (dt1.Rows[0]["posted"] != null) && 
+				// A NULL posted value reads as not posted.
+				sa.Posted = (dt1.Rows[0]["posted"] != DBNull.Value) && 
 					bool.Parse(dt1.Rows[0]["posted"].ToString());
 				if (dt1.Rows[0]["postedDate"] != null) 
 				{
