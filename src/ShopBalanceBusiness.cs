@@ -48,269 +48,274 @@ namespace LorsaTix
             accessHelper.ManualConnection = true;
             accessHelper.Connection = accessHelper.NewConnection();
             accessHelper.Open();
-            //用以记录要执行的命令对象
-            System.Collections.ArrayList commandArray = new System.Collections.ArrayList();
-            //定义临时表名
-            string tmpShopBalanceDetail = "##" + Guid.NewGuid().ToString().Replace("-", "");
-            string tmpShopBalanceGoods = "##" + Guid.NewGuid().ToString().Replace("-", "");
-            string tmpGeneric = "##" + Guid.NewGuid().ToString().Replace("-", "");
-
-            #region 创建存放要保存臵商品明细的临时表
-            IDataParameter[] fillDetailParams1 = new IDataParameter[1];
-            fillDetailParams1[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
-            fillDetailParams1[0].Value = tmpShopBalanceDetail;
-            DataAccess.CommandStruct createDetailCmd1 = new DataAccess.CommandStruct();
-            createDetailCmd1.CommandText = "pn_CreateDetailTable2";
-            createDetailCmd1.Parameters = fillDetailParams1;
-            createDetailCmd1.CommandType = CommandType.StoredProcedure;
-            // Every executed command is also recorded in commandArray, but only so the log entry
-            // below can list the procedure names.
-            commandArray.Add(createDetailCmd1);
-            accessHelper.ExecuteNonQuery(createDetailCmd1);
-            #endregion
-
-            #region 创建存放要保存数色商品明细的临时表
-            IDataParameter[] fillDetailParams2 = new IDataParameter[1];
-            fillDetailParams2[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
-            fillDetailParams2[0].Value = tmpShopBalanceGoods;
-            DataAccess.CommandStruct createDetailCmd2 = new DataAccess.CommandStruct();
-            createDetailCmd2.CommandText = "pn_CreateDetailTable3";
-            createDetailCmd2.Parameters = fillDetailParams2;
-            createDetailCmd2.CommandType = CommandType.StoredProcedure;
-            commandArray.Add(createDetailCmd2);
-            accessHelper.ExecuteNonQuery(createDetailCmd2);
-            #endregion
-
-            #region 创建存放店铺初始化余额的临时表
-            IDataParameter[] fillBillParams = new IDataParameter[1];
-            fillBillParams[0] = accessHelper.AddParameter("@tmpGeneric", DataAccess.DataType.StringType);
-            fillBillParams[0].Value = tmpGeneric;
-            DataAccess.CommandStruct createBillCmd = new DataAccess.CommandStruct();
-            createBillCmd.CommandText = "pn_CreateShopBalanceTable";
-            createBillCmd.Parameters = fillBillParams;
-            createBillCmd.CommandType = CommandType.StoredProcedure;
-            commandArray.Add(createBillCmd);
-            accessHelper.ExecuteNonQuery(createBillCmd);
-            #endregion
-
-            #region 执行插入店铺初始化余额基本信息临时表的存储过程
-            IDataParameter[] fillBillParams2 = new IDataParameter[10];
-            fillBillParams2[0] = accessHelper.AddParameter("@tmpGeneric", DataAccess.DataType.StringType);
-            fillBillParams2[0].Value = tmpGeneric;
-            fillBillParams2[1] = accessHelper.AddParameter("@billState", DataAccess.DataType.IntegerType);
-            fillBillParams2[1].Value = saveState;
-            fillBillParams2[2] = accessHelper.AddParameter("@type", DataAccess.DataType.IntegerType);
-            // Type 2 is also passed to pn_SaveShopBalance; the two values must stay the same.
-            fillBillParams2[2].Value = 2;
-            fillBillParams2[3] = accessHelper.AddParameter("@balanceId", DataAccess.DataType.StringType);
-            fillBillParams2[3].Value = shopBalance.BalanceId;
-
-            fillBillParams2[4] = accessHelper.AddParameter("@manualId", DataAccess.DataType.StringType);
-            fillBillParams2[4].Value = shopBalance.ManualId;
-            fillBillParams2[5] = accessHelper.AddParameter("@customerId", DataAccess.DataType.StringType);
-            fillBillParams2[5].Value = shopBalance.CustomerId;
-            fillBillParams2[6] = accessHelper.AddParameter("@balanceDate", DataAccess.DataType.DateTimeType);
-            // A date left at DateTime.MinValue is treated as unset, and the parameter keeps no
-            // assigned value.
-            if (shopBalance.BalanceDate > DateTime.MinValue)
-                fillBillParams2[6].Value = shopBalance.BalanceDate;
-            fillBillParams2[7] = accessHelper.AddParameter("@remark", DataAccess.DataType.StringType);
-            fillBillParams2[7].Value = shopBalance.Remark;
-            fillBillParams2[8] = accessHelper.AddParameter("@operator", DataAccess.DataType.StringType);
-            fillBillParams2[8].Value = shopBalance.UserId;
-            fillBillParams2[9] = accessHelper.AddParameter("@inputDate", DataAccess.DataType.DateTimeType);
-            if (shopBalance.InputDate > DateTime.MinValue)
-                fillBillParams2[9].Value = shopBalance.InputDate;
-
-            DataAccess.CommandStruct execBillCmd = new DataAccess.CommandStruct();
-            execBillCmd.CommandText = "pn_InsertShopBalanceTable";
-            execBillCmd.Parameters = fillBillParams2;
-            execBillCmd.CommandType = CommandType.StoredProcedure;
-            commandArray.Add(execBillCmd);
-            accessHelper.ExecuteNonQuery(execBillCmd);
-            #endregion
-
-            #region 执行插入店铺初始化余额数色商品临时表存储过程
-            // A deleted balance sends only its header; its goods and size lines are not staged.
-            if (saveState != 3)// 删掉数据录入的要保存的单据信息不用保存
-            {
-                foreach (BillDetail3 aBill in shopBalance.BillDetail3)
-                {
-                    // Null entries in the line array are skipped instead of throwing.
-                    if (aBill == null) 
-                        continue;
-
-                    IDataParameter[] billGoodsParams = new IDataParameter[11];
-                    billGoodsParams[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
-                    // Goods lines (BillDetail3) go into the table created by
-                    // pn_CreateDetailTable2, which is passed to the final procedure as @tmpTable2.
-                    billGoodsParams[0].Value = tmpShopBalanceDetail;
-                    billGoodsParams[1] = accessHelper.AddParameter("@saveState", DataAccess.DataType.IntegerType);
-                    switch (aBill.ObjectState)
-                    {
-                        case ObjectState.Added:
-                            billGoodsParams[1].Value = 1;
-                            break;
-                        case ObjectState.Modified:
-                            billGoodsParams[1].Value = 2;
-                            break;
-                        case ObjectState.Deleted:
-                            billGoodsParams[1].Value = 3;
-                            break;
-                        case ObjectState.Unchanged:
-                        default:
-                            billGoodsParams[1].Value = 0;
-                            // This `continue` applies to the foreach, so an unchanged line is
-                            // never sent. Only added, modified or deleted lines reach the
-                            // temporary table.
-                            continue;
-                    }
-                    billGoodsParams[2] = accessHelper.AddParameter("@autoId", DataAccess.DataType.IntegerType);
-                    billGoodsParams[2].Value = aBill.AutoId;
-
-                    billGoodsParams[3] = accessHelper.AddParameter("@billId", DataAccess.DataType.StringType);
-                    // Lines carry the header's BalanceId. For a new balance this is whatever the
-                    // client set, because the real id only comes back from pn_SaveShopBalance.
-                    billGoodsParams[3].Value = shopBalance.BalanceId;
-
-                    billGoodsParams[4] = accessHelper.AddParameter("@detailId", DataAccess.DataType.StringType);
-                    billGoodsParams[4].Value = aBill.DetailId;
-                    billGoodsParams[5] = accessHelper.AddParameter("@goodsId", DataAccess.DataType.StringType);
-                    billGoodsParams[5].Value = aBill.GoodsId;
-                    billGoodsParams[6] = accessHelper.AddParameter("@quantity", DataAccess.DataType.IntegerType);
-                    billGoodsParams[6].Value = aBill.Number;
-                    billGoodsParams[7] = accessHelper.AddParameter("@retailPrice", DataAccess.DataType.NumericType);
-                    billGoodsParams[7].Value = aBill.RetailPrice;
-                    billGoodsParams[8] = accessHelper.AddParameter("@balancePrice", DataAccess.DataType.NumericType);
-                    billGoodsParams[8].Value = aBill.BalancePrice;
-
-                    // 实际单价
-                    billGoodsParams[9] = accessHelper.AddParameter("@factPrice", DataAccess.DataType.NumericType);
-                    billGoodsParams[9].Value = aBill.FactPrice;
-                    // 折扣
-                    billGoodsParams[10] = accessHelper.AddParameter("@discount", DataAccess.DataType.NumericType);
-                    billGoodsParams[10].Value = aBill.Discount;
-
-                    DataAccess.CommandStruct execGoods1Cmd = new DataAccess.CommandStruct();
-                    execGoods1Cmd.CommandText = "pn_GenericInsertGoodsTable";
-                    execGoods1Cmd.CommandType = CommandType.StoredProcedure;
-                    execGoods1Cmd.Parameters = billGoodsParams;
-                    commandArray.Add(execGoods1Cmd);
-                    accessHelper.ExecuteNonQuery(execGoods1Cmd);
-                }
-            }
-            #endregion
-
-            #region 执行插入单据明细临时表存储过程
-            if (saveState != 3)
-            {
-                foreach (BillDetail2 aDetail in shopBalance.BillDetail2)
-                {
-                    if (aDetail == null) 
-                        continue;
-                    IDataParameter[] detailParams = new IDataParameter[7];
-                    detailParams[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
-                    // Colour/size lines (BillDetail2) go into the table created by
-                    // pn_CreateDetailTable3, which is passed as @tmpTable3.
-                    detailParams[0].Value = tmpShopBalanceGoods;
-                    detailParams[1] = accessHelper.AddParameter("@saveState", DataAccess.DataType.IntegerType);
-                    switch (aDetail.ObjectState)
-                    {
-                        case ObjectState.Added:
-                            detailParams[1].Value = 1;
-                            break;
-                        case ObjectState.Modified:
-                            detailParams[1].Value = 2;
-                            break;
-                        case ObjectState.Deleted:
-                            detailParams[1].Value = 3;
-                            break;
-                        case ObjectState.Unchanged:
-                        default:
-                            detailParams[1].Value = 0;
-                            // As above, unchanged colour/size lines are skipped entirely.
-                            continue;
-                    }
-                    detailParams[2] = accessHelper.AddParameter("@autoId", DataAccess.DataType.IntegerType);
-                    detailParams[2].Value = aDetail.AutoId;
-                    detailParams[3] = accessHelper.AddParameter("@detailId", DataAccess.DataType.StringType);
-                    detailParams[3].Value = aDetail.DetailId;
-                    detailParams[4] = accessHelper.AddParameter("@colorId", DataAccess.DataType.StringType);
-                    detailParams[4].Value = aDetail.ColorId;
-                    detailParams[5] = accessHelper.AddParameter("@goodsLong", DataAccess.DataType.StringType);
-                    detailParams[5].Value = aDetail.GoodsLong;
-                    // The size quantities are flattened into one comma-separated string. For
-                    // example, {2,0,5} becomes "2,0,5" and an empty array becomes "". The order of
-                    // the values is the size-column order S1..Sn.
-                    string numbers = "";
-                    for (int i = 0; i < aDetail.SizeNumber.Length; i++)
-                    {
-                        numbers += "," + aDetail.SizeNumber[i].ToString();
-                    }
-                    // Drops the leading comma added by the first iteration. The check keeps
-                    // Substring from running on an empty string.
-                    if (!numbers.Equals(""))
-                        numbers = numbers.Substring(1);
-                    detailParams[6] = accessHelper.AddParameter("@numbers", DataAccess.DataType.StringType);
-                    detailParams[6].Value = numbers;
-
-                    DataAccess.CommandStruct execDetailCmd = new DataAccess.CommandStruct();
-                    execDetailCmd.CommandText = "pn_GenericInsertDetailTable";
-                    execDetailCmd.CommandType = CommandType.StoredProcedure;
-                    execDetailCmd.Parameters = detailParams;
-                    commandArray.Add(execDetailCmd);
-                    accessHelper.ExecuteNonQuery(execDetailCmd);
-                }
-            }
-            #endregion
             //处理输出参数
             IDataParameter idParam = null;
-
-            #region 执行保存店铺初始化余额的存储过程
-            IDataParameter[] fillBillParams3 = new IDataParameter[6];
-            fillBillParams3[0] = accessHelper.AddParameter("@billState", DataAccess.DataType.IntegerType);
-            fillBillParams3[0].Value = saveState;
-            fillBillParams3[1] = accessHelper.AddParameter("@type", DataAccess.DataType.IntegerType);
-            fillBillParams3[1].Value = 2;
-            fillBillParams3[2] = accessHelper.AddParameter("@tmpGeneric", DataAccess.DataType.StringType);
-            fillBillParams3[2].Value = tmpGeneric;
-            fillBillParams3[3] = accessHelper.AddParameter("@tmpTable2", DataAccess.DataType.StringType);
-            fillBillParams3[3].Value = tmpShopBalanceDetail;
-            fillBillParams3[4] = accessHelper.AddParameter("@tmpTable3", DataAccess.DataType.StringType);
-            fillBillParams3[4].Value = tmpShopBalanceGoods;
-            // Output parameter of up to 20 characters. It carries the id assigned to a newly added
-            // balance.
-            fillBillParams3[5] = accessHelper.AddParameter("@maxBillId", DataAccess.DataType.StringType, 20);
-            fillBillParams3[5].Direction = ParameterDirection.Output;
-
-            idParam = fillBillParams3[5];
-
-            DataAccess.CommandStruct execProcCmd = new DataAccess.CommandStruct();
-            // Runs last because it reads the header and both line tables staged above.
-            execProcCmd.CommandText = "pn_SaveShopBalance";
-            execProcCmd.Parameters = fillBillParams3;
-            execProcCmd.CommandType = CommandType.StoredProcedure;
-            commandArray.Add(execProcCmd);
-            accessHelper.ExecuteNonQuery(execProcCmd);
-            #endregion
-
-            #region 记录日志
-            if (GlobalResource.IoLogDB)
+            try
             {
-                string method = "";
-                foreach (DataAccess.CommandStruct aCmd in commandArray)
-                    method = method + "," + aCmd.CommandText;
-                // commandArray always holds at least the four commands above, so the string is
-                // never empty when Substring(1) runs.
-                method = method.Substring(1);
-                IoLog.WriteLog(GlobalResource.IoLogFile, this.ToString(), "执行了多个存储过程" + method + "。");
-            }
-            #endregion
+                //用以记录要执行的命令对象
+                System.Collections.ArrayList commandArray = new System.Collections.ArrayList();
+                //定义临时表名
+                string tmpShopBalanceDetail = "##" + Guid.NewGuid().ToString().Replace("-", "");
+                string tmpShopBalanceGoods = "##" + Guid.NewGuid().ToString().Replace("-", "");
+                string tmpGeneric = "##" + Guid.NewGuid().ToString().Replace("-", "");
 
-            // The temporary tables live only as long as this connection, so closing it discards
-            // them.
-            accessHelper.Close();
-            accessHelper.ManualConnection = false;
+                #region 创建存放要保存臵商品明细的临时表
+                IDataParameter[] fillDetailParams1 = new IDataParameter[1];
+                fillDetailParams1[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
+                fillDetailParams1[0].Value = tmpShopBalanceDetail;
+                DataAccess.CommandStruct createDetailCmd1 = new DataAccess.CommandStruct();
+                createDetailCmd1.CommandText = "pn_CreateDetailTable2";
+                createDetailCmd1.Parameters = fillDetailParams1;
+                createDetailCmd1.CommandType = CommandType.StoredProcedure;
+                // Every executed command is also recorded in commandArray, but only so the log entry
+                // below can list the procedure names.
+                commandArray.Add(createDetailCmd1);
+                accessHelper.ExecuteNonQuery(createDetailCmd1);
+                #endregion
+
+                #region 创建存放要保存数色商品明细的临时表
+                IDataParameter[] fillDetailParams2 = new IDataParameter[1];
+                fillDetailParams2[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
+                fillDetailParams2[0].Value = tmpShopBalanceGoods;
+                DataAccess.CommandStruct createDetailCmd2 = new DataAccess.CommandStruct();
+                createDetailCmd2.CommandText = "pn_CreateDetailTable3";
+                createDetailCmd2.Parameters = fillDetailParams2;
+                createDetailCmd2.CommandType = CommandType.StoredProcedure;
+                commandArray.Add(createDetailCmd2);
+                accessHelper.ExecuteNonQuery(createDetailCmd2);
+                #endregion
+
+                #region 创建存放店铺初始化余额的临时表
+                IDataParameter[] fillBillParams = new IDataParameter[1];
+                fillBillParams[0] = accessHelper.AddParameter("@tmpGeneric", DataAccess.DataType.StringType);
+                fillBillParams[0].Value = tmpGeneric;
+                DataAccess.CommandStruct createBillCmd = new DataAccess.CommandStruct();
+                createBillCmd.CommandText = "pn_CreateShopBalanceTable";
+                createBillCmd.Parameters = fillBillParams;
+                createBillCmd.CommandType = CommandType.StoredProcedure;
+                commandArray.Add(createBillCmd);
+                accessHelper.ExecuteNonQuery(createBillCmd);
+                #endregion
+
+                #region 执行插入店铺初始化余额基本信息临时表的存储过程
+                IDataParameter[] fillBillParams2 = new IDataParameter[10];
+                fillBillParams2[0] = accessHelper.AddParameter("@tmpGeneric", DataAccess.DataType.StringType);
+                fillBillParams2[0].Value = tmpGeneric;
+                fillBillParams2[1] = accessHelper.AddParameter("@billState", DataAccess.DataType.IntegerType);
+                fillBillParams2[1].Value = saveState;
+                fillBillParams2[2] = accessHelper.AddParameter("@type", DataAccess.DataType.IntegerType);
+                // Type 2 is also passed to pn_SaveShopBalance; the two values must stay the same.
+                fillBillParams2[2].Value = 2;
+                fillBillParams2[3] = accessHelper.AddParameter("@balanceId", DataAccess.DataType.StringType);
+                fillBillParams2[3].Value = shopBalance.BalanceId;
+
+                fillBillParams2[4] = accessHelper.AddParameter("@manualId", DataAccess.DataType.StringType);
+                fillBillParams2[4].Value = shopBalance.ManualId;
+                fillBillParams2[5] = accessHelper.AddParameter("@customerId", DataAccess.DataType.StringType);
+                fillBillParams2[5].Value = shopBalance.CustomerId;
+                fillBillParams2[6] = accessHelper.AddParameter("@balanceDate", DataAccess.DataType.DateTimeType);
+                // A date left at DateTime.MinValue is treated as unset, and the parameter keeps no
+                // assigned value.
+                if (shopBalance.BalanceDate > DateTime.MinValue)
+                    fillBillParams2[6].Value = shopBalance.BalanceDate;
+                fillBillParams2[7] = accessHelper.AddParameter("@remark", DataAccess.DataType.StringType);
+                fillBillParams2[7].Value = shopBalance.Remark;
+                fillBillParams2[8] = accessHelper.AddParameter("@operator", DataAccess.DataType.StringType);
+                fillBillParams2[8].Value = shopBalance.UserId;
+                fillBillParams2[9] = accessHelper.AddParameter("@inputDate", DataAccess.DataType.DateTimeType);
+                if (shopBalance.InputDate > DateTime.MinValue)
+                    fillBillParams2[9].Value = shopBalance.InputDate;
+
+                DataAccess.CommandStruct execBillCmd = new DataAccess.CommandStruct();
+                execBillCmd.CommandText = "pn_InsertShopBalanceTable";
+                execBillCmd.Parameters = fillBillParams2;
+                execBillCmd.CommandType = CommandType.StoredProcedure;
+                commandArray.Add(execBillCmd);
+                accessHelper.ExecuteNonQuery(execBillCmd);
+                #endregion
+
+                #region 执行插入店铺初始化余额数色商品临时表存储过程
+                // A deleted balance sends only its header; its goods and size lines are not staged.
+                if (saveState != 3)// 删掉数据录入的要保存的单据信息不用保存
+                {
+                    foreach (BillDetail3 aBill in shopBalance.BillDetail3)
+                    {
+                        // Null entries in the line array are skipped instead of throwing.
+                        if (aBill == null) 
+                            continue;
+
+                        IDataParameter[] billGoodsParams = new IDataParameter[11];
+                        billGoodsParams[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
+                        // Goods lines (BillDetail3) go into the table created by
+                        // pn_CreateDetailTable2, which is passed to the final procedure as @tmpTable2.
+                        billGoodsParams[0].Value = tmpShopBalanceDetail;
+                        billGoodsParams[1] = accessHelper.AddParameter("@saveState", DataAccess.DataType.IntegerType);
+                        switch (aBill.ObjectState)
+                        {
+                            case ObjectState.Added:
+                                billGoodsParams[1].Value = 1;
+                                break;
+                            case ObjectState.Modified:
+                                billGoodsParams[1].Value = 2;
+                                break;
+                            case ObjectState.Deleted:
+                                billGoodsParams[1].Value = 3;
+                                break;
+                            case ObjectState.Unchanged:
+                            default:
+                                billGoodsParams[1].Value = 0;
+                                // This `continue` applies to the foreach, so an unchanged line is
+                                // never sent. Only added, modified or deleted lines reach the
+                                // temporary table.
+                                continue;
+                        }
+                        billGoodsParams[2] = accessHelper.AddParameter("@autoId", DataAccess.DataType.IntegerType);
+                        billGoodsParams[2].Value = aBill.AutoId;
+
+                        billGoodsParams[3] = accessHelper.AddParameter("@billId", DataAccess.DataType.StringType);
+                        // Lines carry the header's BalanceId. For a new balance this is whatever the
+                        // client set, because the real id only comes back from pn_SaveShopBalance.
+                        billGoodsParams[3].Value = shopBalance.BalanceId;
+
+                        billGoodsParams[4] = accessHelper.AddParameter("@detailId", DataAccess.DataType.StringType);
+                        billGoodsParams[4].Value = aBill.DetailId;
+                        billGoodsParams[5] = accessHelper.AddParameter("@goodsId", DataAccess.DataType.StringType);
+                        billGoodsParams[5].Value = aBill.GoodsId;
+                        billGoodsParams[6] = accessHelper.AddParameter("@quantity", DataAccess.DataType.IntegerType);
+                        billGoodsParams[6].Value = aBill.Number;
+                        billGoodsParams[7] = accessHelper.AddParameter("@retailPrice", DataAccess.DataType.NumericType);
+                        billGoodsParams[7].Value = aBill.RetailPrice;
+                        billGoodsParams[8] = accessHelper.AddParameter("@balancePrice", DataAccess.DataType.NumericType);
+                        billGoodsParams[8].Value = aBill.BalancePrice;
+
+                        // 实际单价
+                        billGoodsParams[9] = accessHelper.AddParameter("@factPrice", DataAccess.DataType.NumericType);
+                        billGoodsParams[9].Value = aBill.FactPrice;
+                        // 折扣
+                        billGoodsParams[10] = accessHelper.AddParameter("@discount", DataAccess.DataType.NumericType);
+                        billGoodsParams[10].Value = aBill.Discount;
+
+                        DataAccess.CommandStruct execGoods1Cmd = new DataAccess.CommandStruct();
+                        execGoods1Cmd.CommandText = "pn_GenericInsertGoodsTable";
+                        execGoods1Cmd.CommandType = CommandType.StoredProcedure;
+                        execGoods1Cmd.Parameters = billGoodsParams;
+                        commandArray.Add(execGoods1Cmd);
+                        accessHelper.ExecuteNonQuery(execGoods1Cmd);
+                    }
+                }
+                #endregion
+
+                #region 执行插入单据明细临时表存储过程
+                if (saveState != 3)
+                {
+                    foreach (BillDetail2 aDetail in shopBalance.BillDetail2)
+                    {
+                        if (aDetail == null) 
+                            continue;
+                        IDataParameter[] detailParams = new IDataParameter[7];
+                        detailParams[0] = accessHelper.AddParameter("@tmpTable", DataAccess.DataType.StringType);
+                        // Colour/size lines (BillDetail2) go into the table created by
+                        // pn_CreateDetailTable3, which is passed as @tmpTable3.
+                        detailParams[0].Value = tmpShopBalanceGoods;
+                        detailParams[1] = accessHelper.AddParameter("@saveState", DataAccess.DataType.IntegerType);
+                        switch (aDetail.ObjectState)
+                        {
+                            case ObjectState.Added:
+                                detailParams[1].Value = 1;
+                                break;
+                            case ObjectState.Modified:
+                                detailParams[1].Value = 2;
+                                break;
+                            case ObjectState.Deleted:
+                                detailParams[1].Value = 3;
+                                break;
+                            case ObjectState.Unchanged:
+                            default:
+                                detailParams[1].Value = 0;
+                                // As above, unchanged colour/size lines are skipped entirely.
+                                continue;
+                        }
+                        detailParams[2] = accessHelper.AddParameter("@autoId", DataAccess.DataType.IntegerType);
+                        detailParams[2].Value = aDetail.AutoId;
+                        detailParams[3] = accessHelper.AddParameter("@detailId", DataAccess.DataType.StringType);
+                        detailParams[3].Value = aDetail.DetailId;
+                        detailParams[4] = accessHelper.AddParameter("@colorId", DataAccess.DataType.StringType);
+                        detailParams[4].Value = aDetail.ColorId;
+                        detailParams[5] = accessHelper.AddParameter("@goodsLong", DataAccess.DataType.StringType);
+                        detailParams[5].Value = aDetail.GoodsLong;
+                        // The size quantities are flattened into one comma-separated string. For
+                        // example, {2,0,5} becomes "2,0,5" and an empty array becomes "". The order of
+                        // the values is the size-column order S1..Sn.
+                        string numbers = "";
+                        for (int i = 0; i < aDetail.SizeNumber.Length; i++)
+                        {
+                            numbers += "," + aDetail.SizeNumber[i].ToString();
+                        }
+                        // Drops the leading comma added by the first iteration. The check keeps
+                        // Substring from running on an empty string.
+                        if (!numbers.Equals(""))
+                            numbers = numbers.Substring(1);
+                        detailParams[6] = accessHelper.AddParameter("@numbers", DataAccess.DataType.StringType);
+                        detailParams[6].Value = numbers;
+
+                        DataAccess.CommandStruct execDetailCmd = new DataAccess.CommandStruct();
+                        execDetailCmd.CommandText = "pn_GenericInsertDetailTable";
+                        execDetailCmd.CommandType = CommandType.StoredProcedure;
+                        execDetailCmd.Parameters = detailParams;
+                        commandArray.Add(execDetailCmd);
+                        accessHelper.ExecuteNonQuery(execDetailCmd);
+                    }
+                }
+                #endregion
+
+                #region 执行保存店铺初始化余额的存储过程
+                IDataParameter[] fillBillParams3 = new IDataParameter[6];
+                fillBillParams3[0] = accessHelper.AddParameter("@billState", DataAccess.DataType.IntegerType);
+                fillBillParams3[0].Value = saveState;
+                fillBillParams3[1] = accessHelper.AddParameter("@type", DataAccess.DataType.IntegerType);
+                fillBillParams3[1].Value = 2;
+                fillBillParams3[2] = accessHelper.AddParameter("@tmpGeneric", DataAccess.DataType.StringType);
+                fillBillParams3[2].Value = tmpGeneric;
+                fillBillParams3[3] = accessHelper.AddParameter("@tmpTable2", DataAccess.DataType.StringType);
+                fillBillParams3[3].Value = tmpShopBalanceDetail;
+                fillBillParams3[4] = accessHelper.AddParameter("@tmpTable3", DataAccess.DataType.StringType);
+                fillBillParams3[4].Value = tmpShopBalanceGoods;
+                // Output parameter of up to 20 characters. It carries the id assigned to a newly added
+                // balance.
+                fillBillParams3[5] = accessHelper.AddParameter("@maxBillId", DataAccess.DataType.StringType, 20);
+                fillBillParams3[5].Direction = ParameterDirection.Output;
+
+                idParam = fillBillParams3[5];
+
+                DataAccess.CommandStruct execProcCmd = new DataAccess.CommandStruct();
+                // Runs last because it reads the header and both line tables staged above.
+                execProcCmd.CommandText = "pn_SaveShopBalance";
+                execProcCmd.Parameters = fillBillParams3;
+                execProcCmd.CommandType = CommandType.StoredProcedure;
+                commandArray.Add(execProcCmd);
+                accessHelper.ExecuteNonQuery(execProcCmd);
+                #endregion
+
+                #region 记录日志
+                if (GlobalResource.IoLogDB)
+                {
+                    string method = "";
+                    foreach (DataAccess.CommandStruct aCmd in commandArray)
+                        method = method + "," + aCmd.CommandText;
+                    // commandArray always holds at least the four commands above, so the string is
+                    // never empty when Substring(1) runs.
+                    method = method.Substring(1);
+                    IoLog.WriteLog(GlobalResource.IoLogFile, this.ToString(), "执行了多个存储过程" + method + "。");
+                }
+                #endregion
+            }
+            finally
+            {
+                // The temporary tables live only as long as this connection, so closing it discards
+                // them.
+                accessHelper.Close();
+                accessHelper.ManualConnection = false;
+            }
             #endregion
             // Modified and deleted balances keep their id. Only an added balance returns the id
             // produced by the procedure.
