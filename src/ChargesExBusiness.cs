@@ -221,9 +221,10 @@ namespace LorsaTix
             //临时表名
             string tmpTableName = DatabaseService.NewTempTableName();
             
-            // The temp table is created on a separate DataAccess connection, not on conn.
+            // The temp table is created on conn, so it goes when the caller closes conn.
             DataAccess tmpDb = new DataAccess();
             tmpDb.ManualConnection = true;
+            tmpDb.Connection = conn;
             bool isTmpTableCreated = false;
             if (dsFindCondition != null)
             {
