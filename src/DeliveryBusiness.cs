@@ -1232,9 +1232,9 @@ namespace LorsaTix
 
 
                 StringBuilder sb = new StringBuilder();
-                string Del = System.Guid.NewGuid().ToString().Replace("-", string.Empty);
-                string DelGds = System.Guid.NewGuid().ToString().Replace("-", string.Empty);
-                string DelGdsSz = System.Guid.NewGuid().ToString().Replace("-", string.Empty);
+                string Del = "##" + System.Guid.NewGuid().ToString().Replace("-", string.Empty);
+                string DelGds = "##" + System.Guid.NewGuid().ToString().Replace("-", string.Empty);
+                string DelGdsSz = "##" + System.Guid.NewGuid().ToString().Replace("-", string.Empty);
                 string billIdSql = SqlText(billId);
 
                 if (BDeliveryCopyToShopTin || BDeliveryCopyToPuReceipt)
