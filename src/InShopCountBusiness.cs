@@ -29,8 +29,7 @@ namespace LorsaTix
         /// <param name="datetime">指定的日期,为空时则为当日</param>
         public int SaveInShopCount(String customerId, int count, Boolean isSummary, DateTime datetime)
         {
-            // Summary mode replaces the day's rows; otherwise exactly one row is added and count
-            // is ignored.
+            // Summary mode replaces the day's rows with count rows; otherwise count rows are added.
             StringBuilder sql = new StringBuilder();
 
             if (datetime == DateTime.MinValue)
@@ -50,7 +49,10 @@ namespace LorsaTix
                 }
                 else
                 {
-                    sql.AppendLine("INSERT INTO InShopCount (Customer_ID,InShopCountDate) VALUES(@Customer_ID,GETDATE())");
+                    for (int i = 1; i <= count; i++)
+                    {
+                        sql.AppendLine("INSERT INTO InShopCount (Customer_ID,InShopCountDate) VALUES(@Customer_ID,GETDATE())");
+                    }
                 }
             }
             else
@@ -65,7 +67,10 @@ namespace LorsaTix
                 }
                 else
                 {
-                    sql.AppendLine("INSERT INTO InShopCount (Customer_ID,InShopCountDate) VALUES(@Customer_ID,@Date)");
+                    for (int i = 1; i <= count; i++)
+                    {
+                        sql.AppendLine("INSERT INTO InShopCount (Customer_ID,InShopCountDate) VALUES(@Customer_ID,@Date)");
+                    }
                 }
             }
 
@@ -85,7 +90,8 @@ namespace LorsaTix
             cmdSql.CommandType = CommandType.Text;
             cmdSql.Parameters=param;
 
-            da.ExecuteNonQuery(cmdSql);
+            // Adding a count of 0 or less leaves no SQL to run.
+            if (sql.Length > 0) da.ExecuteNonQuery(cmdSql);
 
             // The count is re-read after saving, so the returned value reflects rows written by
             // other callers too.
