@@ -46,8 +46,10 @@ namespace LorsaTix
                         intEnd=barcode.Length;
                     }
                     // Start and end are 1-based inclusive positions. For example, start 3 and end 5
-                    // on "ABCDEFGHIJ" returns "CDE". A start more than one past the end throws.
+                    // on "ABCDEFGHIJ" returns "CDE". A start more than one past the end keeps the
+                    // barcode untrimmed.
                     int start = ConvertService.ConvertToInt(barcodeFormat);
+                    if (start - 1 > intEnd) return oldBarcode;
                     return barcode.Substring(start - 1, intEnd - start + 1);
                 }
             }
@@ -84,7 +86,7 @@ namespace LorsaTix
                             // Start 2 and end 4 on "ABCDEF" gives "BCD". Results that fail the
                             // range checks leave result as it was.
                             if (intStart - 1 >= 0 && intEnd - intStart + 1 >= 0
-                                && intStart - 1 <= oldBarcode.Length && (intEnd - intStart + 1) <= oldBarcode.Length)
+                                && intStart - 1 <= oldBarcode.Length && intEnd <= oldBarcode.Length)
                             {
                                 result = barcode.Substring(intStart - 1, intEnd - intStart + 1);
                             }
