@@ -195,6 +195,10 @@ namespace LorsaTix
             StringBuilder strSqlExcute = new StringBuilder();
             DataTable dtImport = dsImport.Tables[0];
             DataAccess da = new DataAccess();
+            if (System.Configuration.ConfigurationManager.AppSettings.Get("UsingPtDatabase") == "true")
+            {
+                da.ConnectionString = Torvoza.Core.CommonService.GetPtConnectionString(Torvoza.Core.DatabaseService.GetConfigFileText());
+            }
             da.ManualConnection = true;
             try
             {
@@ -277,6 +281,10 @@ namespace LorsaTix
             StringBuilder strSqlExcute = new StringBuilder();
             DataTable dtImport = dsImport.Tables[0];
             DataAccess da = new DataAccess();
+            if (System.Configuration.ConfigurationManager.AppSettings.Get("UsingPtDatabase") == "true")
+            {
+                da.ConnectionString = Torvoza.Core.CommonService.GetPtConnectionString(Torvoza.Core.DatabaseService.GetConfigFileText());
+            }
             try
             {
                 da.ManualConnection = true;
